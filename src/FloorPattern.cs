@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Currently has no members.
+/// </summary>
+public class FloorPattern
+{
+}

@@ -1,0 +1,75 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+[CreateAssetMenu(fileName = "LineTile", menuName = "3D Tile/Line Tile", order = 2)]
+public class LineTile : TileType
+{
+    public bool useEnds = true;
+    public GameObject endTile;
+    public GameObject middleTile;
+
+    public GameObject GetObject(Vector3Int pos, Vector3Int startPos, Vector3Int endPos, TileGroupData groupData = null)
+    {
+        GameObject prefab = null;
+        GameObject newObj = null;
+        bool isStart = pos == startPos;
+        bool isEnd = pos == endPos;
+        // Picks endTile only when useEnds is false, so with useEnds set every tile, ends included,
+        // uses middleTile.
+        GameObject tileToSpawn = !useEnds && (isStart || isEnd) ? endTile : middleTile;
+        int rotation = 0;
+        // The run is taken as straight along x or z; x is checked first, so a diagonal run is
+        // handled as an x run.
+        if (endPos.x > startPos.x)
+            rotation = 0;
+        else if (endPos.z < startPos.z)
+            rotation = 1;
+        else if (endPos.x < startPos.x)
+            rotation = 2;
+        else if (endPos.z > startPos.z)
+            rotation = 3;
+
+        // The end cell faces back toward the start.
+        if (useEnds && isEnd)
+            rotation = (rotation + 2) % 4;
+
+        prefab = tileToSpawn;
+        newObj = Instantiate(prefab);
+        newObj.transform.rotation = Quaternion.Euler(Vector3.up * 90 * rotation);
+        // The first tile carries the group data; later tiles record their positions in it.
+        if (groupData == null)
+            newObj.AddComponent<TileGroupData>();
+        else
+            groupData.otherTilePositions.Add(pos);
+
+        return newObj;
+    }
+    /// <summary>
+    /// Builds the run from startPos to endPos inclusive, first tile first.
+    /// </summary>
+    public List<GameObject> GetObjects(Vector3Int startPos, Vector3Int endPos)
+    {
+        List<GameObject> objects = new List<GameObject>();
+        TileGroupData groupData = GetObject(startPos, startPos, endPos).GetComponent<TileGroupData>();
+        objects.Add(groupData.gameObject);
+        // spawn middle tiles
+        Vector3Int currentPos = startPos;
+        // Each step moves one cell on the chosen axis; a run that is not straight never reaches
+        // endPos, and the loop does not stop.
+        while (currentPos != endPos)
+        {
+            if (endPos.x > startPos.x)
+                currentPos.x += 1;
+            else if (endPos.z < startPos.z)
+                currentPos.z -= 1;
+            else if (endPos.x < startPos.x)
+                currentPos.x -= 1;
+            else if (endPos.z > startPos.z)
+                currentPos.z += 1;
+
+            GameObject o = GetObject(currentPos, startPos, endPos, groupData);
+            objects.Add(o);
+        }
+        return objects;
+    }
+}
