@@ -16,9 +16,15 @@ public class EndScreen : MonoBehaviour
 		// Gives keyboard and gamepad navigation an initial focus.
 		btn.Select();
 
-		// Both messages start hidden whatever their state in the scene.
-		baseGameMessage.SetActive(false);
-		kaizoMessage.SetActive(false);
+		// Only the message for the file's mode shows; finishing the base game unlocks kaizo mode
+		// for every file.
+		baseGameMessage.SetActive(!PlayerData.activeFile.Kaizo);
+		kaizoMessage.SetActive(PlayerData.activeFile.Kaizo);
+		if (!PlayerData.activeFile.Kaizo)
+		{
+			PlayerData.sharedData.kaizoModeUnlocked = true;
+			GameManager.instance.SaveShared();
+		}
 	}
 
 	public void Restart()

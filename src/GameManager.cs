@@ -98,7 +98,7 @@ public class GameManager : MonoBehaviour
 				}
 			};
 
-			PlayerData.sharedData = new SharedData();
+			LoadShared();
 		}
 		else
 		{
@@ -283,6 +283,16 @@ public class GameManager : MonoBehaviour
 		yield return null;
 		musicSource.pitch = 1;
 		fadeout.DOFade(0, 0.3f);
+	}
+
+	/// <summary>
+	/// Reads the data shared by all save files, or starts it blank, and tells the listeners.
+	/// </summary>
+	public void LoadShared()
+	{
+		string path = Application.persistentDataPath + "/sharedData.json";
+		PlayerData.sharedData = File.Exists(path) ? JsonUtility.FromJson<SharedData>(File.ReadAllText(path)) : new SharedData();
+		onSavesLoaded.Invoke();
 	}
 
 	public void SaveShared()

@@ -26,10 +26,10 @@ public class GrowAxe : HeldAxe
 
     IEnumerator DoGrow()
     {
-        // Grows to growScale over growTime, then breaks; the break is recorded as Shrink.
+        // Grows to growScale over growTime, then breaks; the break is recorded as Grow.
         transform.DOScale(growScale, growTime).SetEase(Ease.InQuad);
         yield return new WaitForSeconds(growTime);
-        PlayerData.activeFile.RecordAxeBreak(AxeType.Shrink);
+        PlayerData.activeFile.RecordAxeBreak(AxeType.Grow);
         PlayerController.instance.StopHoldingAxe(true);
     }
 }

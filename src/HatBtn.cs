@@ -15,11 +15,11 @@ public class HatBtn : MonoBehaviour
 	[System.NonSerialized] public PauseMenu menu;
 	
 	/// <summary>
-	/// Unknown hats show the placeholder icon; Lost hats keep their icon with an overlay.
+	/// NotFound hats show the placeholder icon; Lost hats keep their icon with an overlay.
 	/// </summary>
 	public void Set(HatSO hatInfo, HatState state, bool selected)
 	{
-		icon.sprite = (state == HatState.Unknown) ? unknownIcon : hatInfo.icon;
+		icon.sprite = (state == HatState.NotFound) ? unknownIcon : hatInfo.icon;
 		lostIcon.gameObject.SetActive(state == HatState.Lost);
 		hat = hatInfo;
 		selectedIcon.gameObject.SetActive(selected);
@@ -28,7 +28,7 @@ public class HatBtn : MonoBehaviour
 
 	public void OnPress()
 	{
-		// Only Found hats can be equipped; Unknown and Lost presses do nothing.
+		// Only Found hats can be equipped; NotFound and Lost presses do nothing.
 		if (state == HatState.Found)
 		{
 			//set hat

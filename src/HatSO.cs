@@ -23,7 +23,7 @@ public class HatSO : ItemSO
 	public override bool HasItem()
 	{
 		var index = System.Array.IndexOf(GameManager.instance.settings.hats, this);
-		// Any state except Unknown, including Lost, counts as already owned.
-		return PlayerData.activeFile.hatStates[index] != HatState.Unknown;
+		// Any state except NotFound, including Lost, counts as already owned.
+		return PlayerData.activeFile.hatStates[index] != HatState.NotFound;
 	}
 }

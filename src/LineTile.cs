@@ -14,9 +14,9 @@ public class LineTile : TileType
         GameObject newObj = null;
         bool isStart = pos == startPos;
         bool isEnd = pos == endPos;
-        // Picks endTile only when useEnds is false, so with useEnds set every tile, ends included,
-        // uses middleTile.
-        GameObject tileToSpawn = !useEnds && (isStart || isEnd) ? endTile : middleTile;
+        // With useEnds set the first and last cells use endTile; otherwise every cell uses
+        // middleTile.
+        GameObject tileToSpawn = useEnds && (isStart || isEnd) ? endTile : middleTile;
         int rotation = 0;
         // The run is taken as straight along x or z; x is checked first, so a diagonal run is
         // handled as an x run.

@@ -49,6 +49,7 @@ public class MainMenu : MonoBehaviour
 		LoadSaves();
 		ShowFirstMenu();
 		GameManager.instance.onSavesLoaded.AddListener(OnSavesLoaded);
+		OnSavesLoaded();
 	}
 	
 	void OnSavesLoaded()

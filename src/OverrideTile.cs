@@ -26,7 +26,10 @@ public class OverrideTile : TileType
             if (r.rotate)
                 isRule = CheckAdjacencyWithRotation(adj, r.adjacencies, out rotation);
             else
+            {
                 isRule = CheckAdjacency(adj, r.adjacencies);
+                rotation = 0;
+            }
             if (isRule)
             {
                 rule = r;

@@ -310,6 +310,7 @@ public class SmartTile : TileType {
                 match = (CheckAdjacencyWithRotation(adj, rule.adjacencies, out rotation));
             } else {
                 match = CheckAdjacency(adj, rule.adjacencies);
+                rotation = 0;
             }
 
             if (match) {

@@ -144,11 +144,15 @@ public class Tilemap : MonoBehaviour
             DestroyTileGroup(position);
         }
         // Keeps the base part of an existing override, so a new override stays on the same base; a
-        // plain cell keeps its raw code as the base.
+        // plain cell's base is its type index plus one, as TileTypePart compares it.
         int tileType = data[position.x, position.y, position.z];
         if (tileType >= 1000)
         {
             tileType = (tileType - 1000) / 1000;
+        }
+        else
+        {
+            tileType = TileTypePart(tileType);
         }
 
         // Base 3 with override 5 gives 3*1000 + 5 + 1000 = 4005.
@@ -452,39 +456,39 @@ public class Tilemap : MonoBehaviour
             realTileCode++;
         }
 
-        // Each of the 26 neighbours is Or when it holds the same type and No otherwise; cells
+        // Each of the 26 neighbours is Yes when it holds the same type and No otherwise; cells
         // outside the grid always count as No.
         Adjacencies adjacents = new Adjacencies
         {
-            nw = (position.x != 0 && position.z != data.zSize - 1 && TileTypePart(data[position.x - 1, position.y, position.z + 1], tileOverride) == realTileCode) ? RuleType.Or : RuleType.No,
-            n = (position.z != data.zSize - 1 && TileTypePart(data[position.x, position.y, position.z + 1], tileOverride) == realTileCode) ? RuleType.Or : RuleType.No,
-            ne = (position.x != data.xSize - 1 && position.z != data.zSize - 1 && TileTypePart(data[position.x + 1, position.y, position.z + 1], tileOverride) == realTileCode) ? RuleType.Or : RuleType.No,
+            nw = (position.x != 0 && position.z != data.zSize - 1 && TileTypePart(data[position.x - 1, position.y, position.z + 1], tileOverride) == realTileCode) ? RuleType.Yes : RuleType.No,
+            n = (position.z != data.zSize - 1 && TileTypePart(data[position.x, position.y, position.z + 1], tileOverride) == realTileCode) ? RuleType.Yes : RuleType.No,
+            ne = (position.x != data.xSize - 1 && position.z != data.zSize - 1 && TileTypePart(data[position.x + 1, position.y, position.z + 1], tileOverride) == realTileCode) ? RuleType.Yes : RuleType.No,
 
-            w = (position.x != 0 && TileTypePart(data[position.x - 1, position.y, position.z], tileOverride) == realTileCode) ? RuleType.Or : RuleType.No,
-            e = (position.x != data.xSize - 1 && TileTypePart(data[position.x + 1, position.y, position.z], tileOverride) == realTileCode) ? RuleType.Or : RuleType.No,
-            sw = (position.x != 0 && position.z != 0 && TileTypePart(data[position.x - 1, position.y, position.z - 1], tileOverride) == realTileCode) ? RuleType.Or : RuleType.No,
-            s = (position.z != 0 && TileTypePart(data[position.x, position.y, position.z - 1], tileOverride) == realTileCode) ? RuleType.Or : RuleType.No,
-            se = (position.x != data.xSize - 1 && position.z != 0 && TileTypePart(data[position.x + 1, position.y, position.z - 1], tileOverride) == realTileCode) ? RuleType.Or : RuleType.No,
+            w = (position.x != 0 && TileTypePart(data[position.x - 1, position.y, position.z], tileOverride) == realTileCode) ? RuleType.Yes : RuleType.No,
+            e = (position.x != data.xSize - 1 && TileTypePart(data[position.x + 1, position.y, position.z], tileOverride) == realTileCode) ? RuleType.Yes : RuleType.No,
+            sw = (position.x != 0 && position.z != 0 && TileTypePart(data[position.x - 1, position.y, position.z - 1], tileOverride) == realTileCode) ? RuleType.Yes : RuleType.No,
+            s = (position.z != 0 && TileTypePart(data[position.x, position.y, position.z - 1], tileOverride) == realTileCode) ? RuleType.Yes : RuleType.No,
+            se = (position.x != data.xSize - 1 && position.z != 0 && TileTypePart(data[position.x + 1, position.y, position.z - 1], tileOverride) == realTileCode) ? RuleType.Yes : RuleType.No,
 
-            above = (position.y != data.ySize - 1 && TileTypePart(data[position.x, position.y + 1, position.z], tileOverride) == realTileCode) ? RuleType.Or : RuleType.No,
-            a_nw = (position.y != data.ySize - 1 && position.x != 0 && position.z != data.zSize - 1 && TileTypePart(data[position.x - 1, position.y + 1, position.z + 1], tileOverride) == realTileCode) ? RuleType.Or : RuleType.No,
-            a_n = (position.y != data.ySize - 1 && position.z != data.zSize - 1 && TileTypePart(data[position.x, position.y + 1, position.z + 1], tileOverride) == realTileCode) ? RuleType.Or : RuleType.No,
-            a_ne = (position.y != data.ySize - 1 && position.x != data.xSize - 1 && position.z != data.zSize - 1 && TileTypePart(data[position.x + 1, position.y + 1, position.z + 1], tileOverride) == realTileCode) ? RuleType.Or : RuleType.No,
-            a_w = (position.y != data.ySize - 1 && position.x != 0 && TileTypePart(data[position.x - 1, position.y + 1, position.z], tileOverride) == realTileCode) ? RuleType.Or : RuleType.No,
-            a_e = (position.y != data.ySize - 1 && position.x != data.xSize - 1 && TileTypePart(data[position.x + 1, position.y + 1, position.z], tileOverride) == realTileCode) ? RuleType.Or : RuleType.No,
-            a_sw = (position.y != data.ySize - 1 && position.x != 0 && position.z != 0 && TileTypePart(data[position.x - 1, position.y + 1, position.z - 1], tileOverride) == realTileCode) ? RuleType.Or : RuleType.No,
-            a_s = (position.y != data.ySize - 1 && position.z != 0 && TileTypePart(data[position.x, position.y + 1, position.z - 1], tileOverride) == realTileCode) ? RuleType.Or : RuleType.No,
-            a_se = (position.y != data.ySize - 1 && position.x != data.xSize - 1 && position.z != 0 && TileTypePart(data[position.x + 1, position.y + 1, position.z - 1], tileOverride) == realTileCode) ? RuleType.Or : RuleType.No,
+            above = (position.y != data.ySize - 1 && TileTypePart(data[position.x, position.y + 1, position.z], tileOverride) == realTileCode) ? RuleType.Yes : RuleType.No,
+            a_nw = (position.y != data.ySize - 1 && position.x != 0 && position.z != data.zSize - 1 && TileTypePart(data[position.x - 1, position.y + 1, position.z + 1], tileOverride) == realTileCode) ? RuleType.Yes : RuleType.No,
+            a_n = (position.y != data.ySize - 1 && position.z != data.zSize - 1 && TileTypePart(data[position.x, position.y + 1, position.z + 1], tileOverride) == realTileCode) ? RuleType.Yes : RuleType.No,
+            a_ne = (position.y != data.ySize - 1 && position.x != data.xSize - 1 && position.z != data.zSize - 1 && TileTypePart(data[position.x + 1, position.y + 1, position.z + 1], tileOverride) == realTileCode) ? RuleType.Yes : RuleType.No,
+            a_w = (position.y != data.ySize - 1 && position.x != 0 && TileTypePart(data[position.x - 1, position.y + 1, position.z], tileOverride) == realTileCode) ? RuleType.Yes : RuleType.No,
+            a_e = (position.y != data.ySize - 1 && position.x != data.xSize - 1 && TileTypePart(data[position.x + 1, position.y + 1, position.z], tileOverride) == realTileCode) ? RuleType.Yes : RuleType.No,
+            a_sw = (position.y != data.ySize - 1 && position.x != 0 && position.z != 0 && TileTypePart(data[position.x - 1, position.y + 1, position.z - 1], tileOverride) == realTileCode) ? RuleType.Yes : RuleType.No,
+            a_s = (position.y != data.ySize - 1 && position.z != 0 && TileTypePart(data[position.x, position.y + 1, position.z - 1], tileOverride) == realTileCode) ? RuleType.Yes : RuleType.No,
+            a_se = (position.y != data.ySize - 1 && position.x != data.xSize - 1 && position.z != 0 && TileTypePart(data[position.x + 1, position.y + 1, position.z - 1], tileOverride) == realTileCode) ? RuleType.Yes : RuleType.No,
 
-            below = (position.y != 0 && TileTypePart(data[position.x, position.y - 1, position.z], tileOverride) == realTileCode) ? RuleType.Or : RuleType.No,
-            b_nw = (position.y != 0 && position.x != 0 && position.z != data.zSize - 1 && TileTypePart(data[position.x - 1, position.y - 1, position.z + 1], tileOverride) == realTileCode) ? RuleType.Or : RuleType.No,
-            b_n = (position.y != 0 && position.z != data.zSize - 1 && TileTypePart(data[position.x, position.y - 1, position.z + 1], tileOverride) == realTileCode) ? RuleType.Or : RuleType.No,
-            b_ne = (position.y != 0 && position.x != data.xSize - 1 && position.z != data.zSize - 1 && TileTypePart(data[position.x + 1, position.y - 1, position.z + 1], tileOverride) == realTileCode) ? RuleType.Or : RuleType.No,
-            b_w = (position.y != 0 && position.x != 0 && TileTypePart(data[position.x - 1, position.y - 1, position.z], tileOverride) == realTileCode) ? RuleType.Or : RuleType.No,
-            b_e = (position.y != 0 && position.x != data.xSize - 1 && TileTypePart(data[position.x + 1, position.y - 1, position.z], tileOverride) == realTileCode) ? RuleType.Or : RuleType.No,
-            b_sw = (position.y != 0 && position.x != 0 && position.z != 0 && TileTypePart(data[position.x - 1, position.y - 1, position.z - 1], tileOverride) == realTileCode) ? RuleType.Or : RuleType.No,
-            b_s = (position.y != 0 && position.z != 0 && TileTypePart(data[position.x, position.y - 1, position.z - 1], tileOverride) == realTileCode) ? RuleType.Or : RuleType.No,
-            b_se = (position.y != 0 && position.x != data.xSize - 1 && position.z != 0 && TileTypePart(data[position.x + 1, position.y - 1, position.z - 1], tileOverride) == realTileCode) ? RuleType.Or : RuleType.No,
+            below = (position.y != 0 && TileTypePart(data[position.x, position.y - 1, position.z], tileOverride) == realTileCode) ? RuleType.Yes : RuleType.No,
+            b_nw = (position.y != 0 && position.x != 0 && position.z != data.zSize - 1 && TileTypePart(data[position.x - 1, position.y - 1, position.z + 1], tileOverride) == realTileCode) ? RuleType.Yes : RuleType.No,
+            b_n = (position.y != 0 && position.z != data.zSize - 1 && TileTypePart(data[position.x, position.y - 1, position.z + 1], tileOverride) == realTileCode) ? RuleType.Yes : RuleType.No,
+            b_ne = (position.y != 0 && position.x != data.xSize - 1 && position.z != data.zSize - 1 && TileTypePart(data[position.x + 1, position.y - 1, position.z + 1], tileOverride) == realTileCode) ? RuleType.Yes : RuleType.No,
+            b_w = (position.y != 0 && position.x != 0 && TileTypePart(data[position.x - 1, position.y - 1, position.z], tileOverride) == realTileCode) ? RuleType.Yes : RuleType.No,
+            b_e = (position.y != 0 && position.x != data.xSize - 1 && TileTypePart(data[position.x + 1, position.y - 1, position.z], tileOverride) == realTileCode) ? RuleType.Yes : RuleType.No,
+            b_sw = (position.y != 0 && position.x != 0 && position.z != 0 && TileTypePart(data[position.x - 1, position.y - 1, position.z - 1], tileOverride) == realTileCode) ? RuleType.Yes : RuleType.No,
+            b_s = (position.y != 0 && position.z != 0 && TileTypePart(data[position.x, position.y - 1, position.z - 1], tileOverride) == realTileCode) ? RuleType.Yes : RuleType.No,
+            b_se = (position.y != 0 && position.x != data.xSize - 1 && position.z != 0 && TileTypePart(data[position.x + 1, position.y - 1, position.z - 1], tileOverride) == realTileCode) ? RuleType.Yes : RuleType.No,
         };
 
         return adjacents;
@@ -504,7 +508,7 @@ public class Tilemap : MonoBehaviour
             }
             else
             {
-                // A neighbour override seen from a plain tile gives its base part, so 3005 gives
+                // A neighbour override seen from a plain tile gives its base part, so 4005 gives
                 // 3.
                 return (tileCode - 1000) / 1000;
             }

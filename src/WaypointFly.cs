@@ -73,7 +73,7 @@ public class WaypointFly : MonoBehaviour
                     // Spends the leftover step toward the next waypoint, e.g. step 0.5 with 0.2
                     // used leaves 0.3.
                     newPos = Vector3.MoveTowards(newPos, waypoints[nextWaypoint].position, currentSpeed * Time.fixedDeltaTime - dist);
-                    float dist2 = Vector3.Distance(newPos, transform.position);
+                    float dist2 = Vector3.Distance(newPos, waypoints[nextWaypoint - 1].position);
                     distTraveled += dist2;
                 }
             }

@@ -1,4 +1,3 @@
-using FullSerializer;
 using UnityEngine;
 using System;
 

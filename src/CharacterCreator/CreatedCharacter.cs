@@ -315,8 +315,9 @@ namespace CharacterCreator
 					return this;
 				foreach (var dependent in dependentObjects)
 				{
-					if (dependent.FindOptionByTypeInTree(type) != null)
-						return dependent;
+					var found = dependent.FindOptionByTypeInTree(type);
+					if (found != null)
+						return found;
 				}
 
 				return null;

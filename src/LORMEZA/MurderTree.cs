@@ -19,6 +19,7 @@ namespace LORMEZA {
             var c = other.GetComponent<PlayerController>();
             if (c) {
                 if (!attacking && enabled) {
+                    attacking = true;
                     anim.SetTrigger("attack");
                     StartCoroutine(DoHit());
                 }

@@ -1,0 +1,85 @@
+using Unity.Cinemachine;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Example
+{
+    /// <summary>
+    /// The "end" scene: the player on a strip of ground; walking into the trigger starts the
+    /// EndSequence (the player turns and waves while a tree flies in from behind), which then shows
+    /// the end screen (EndScreen) with continue, credits (CreditsScreen), main menu and links.
+    /// </summary>
+    public static class EndScene
+    {
+        public static Vector3 playerStart = new Vector3(0, 0, 0);
+        public static Vector3 triggerPosition = new Vector3(3, 1, 0);
+
+        public static EndSequence Build()
+        {
+            Boot.Build();
+
+            var stuff = Wire.Obj<SceneStuff>("Scene Stuff");
+            stuff.checkpoints = new Checkpoint[0];
+            stuff.levelIndex = 2;
+            Wire.Set(stuff, "music", new AudioClip { name = "end music" });
+
+            var ground = Wire.Obj<BoxCollider>("Ground");
+            ground.size = new Vector3(200, 1, 20);
+            ground.transform.position = new Vector3(0, -0.5f, 0);
+
+            PlayerController player = Levels.BuildPlayer(playerStart);
+
+            // The tree that ends it all: it starts hidden 20 units behind the trigger and flies right.
+            var treeGo = Wire.Obj("End Tree", null, false);
+            treeGo.transform.position = triggerPosition + new Vector3(-20, 0, 0);
+            treeGo.AddComponent<BoxCollider>().size = new Vector3(1, 4, 1);
+            var body = treeGo.AddComponent<Rigidbody>();
+            body.isKinematic = true;
+            var fly = treeGo.AddComponent<LinearFlyTree>();
+            fly.totalChange = new Vector3(30, 0, 0);
+            fly.speed = 6;
+            fly.feedbacks = Wire.Obj<MoreMountains.Feedbacks.MMF_Player>("Hit Feedbacks", treeGo.transform);
+            var seq = treeGo.AddComponent<EndSequence>();
+            seq.corpse = Wire.Obj("Corpse", treeGo.transform, false);
+            seq.cineCam = Wire.Obj<CinemachineCamera>("End Camera", treeGo.transform, false);
+            seq.cineCam.Priority = 20;
+            seq.anim = treeGo.AddComponent<Animation>();
+            seq.anim.clip = new AnimationClip { name = "ending", length = 3 };
+            seq.aud = treeGo.AddComponent<AudioSource>();
+
+            var trigger = Wire.Obj<BoxCollider>("End Trigger");
+            trigger.transform.position = triggerPosition;
+            trigger.isTrigger = true;
+            trigger.size = new Vector3(1, 4, 10);
+            trigger.gameObject.AddComponent<SimpleTriggerEvent>().onTrigger.AddListener(seq.StartSequence);
+
+            // End screen and credits
+            var canvas = Wire.Canvas("End Canvas", null);
+            var screen = Wire.UI<EndScreen>("End Screen", canvas.transform, false);
+            Transform s = screen.transform;
+            screen.sceneIndex = 0;
+            var continueBtn = Wire.Button("Continue", s, seq.PlayEnding);
+            var creditsBtn = Wire.Button("Credits", s);
+            var menuBtn = Wire.Button("Main Menu", s, screen.Restart);
+            var newsletter = Wire.Button("Newsletter", s, screen.NewsletterLink);
+            var wishlist = Wire.Button("Wishlist", s, screen.WishlistLink);
+            var quit = Wire.Button("Quit", s, screen.Quit);
+            Wire.Column(continueBtn, creditsBtn, menuBtn, newsletter, wishlist, quit);
+            screen.btn = continueBtn;
+            screen.baseGameMessage = Wire.Text("Base Game Message", s, "Thanks for playing!").gameObject;
+            screen.kaizoMessage = Wire.Text("Challenge Message", s, "You beat challenge mode!").gameObject;
+
+            var credits = Wire.UI<CreditsScreen>("Credits", canvas.transform, false);
+            Wire.Text("Text", credits.transform, "Trees Hate You\nA game about trees that hate you.");
+            credits.otherScreen = screen;
+            credits.backBtn = Wire.UI<Button>("Back", credits.transform);
+            Wire.Text("Label", credits.backBtn.transform, "Back");
+            credits.backBtn.onClick.AddListener(credits.CloseCredits);
+            creditsBtn.onPress.AddListener(credits.OpenCredits);
+
+            seq.endScreen = screen.gameObject;
+            seq.continueBtn = continueBtn;
+            return seq;
+        }
+    }
+}
