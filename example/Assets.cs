@@ -175,11 +175,18 @@ namespace Example
             var bald = Option(CharacterMeshOptionType.Hair, "Bald", noMesh: true);
 
             // Iris: a mesh the eyes require; its option type only shows its materials.
-            var iris = Option(CharacterMeshOptionType.Iris, "Iris", mats: Mats("iris", "Plain"));
+            var iris = Option(CharacterMeshOptionType.Iris, "Iris", mats: Mats("iris", "Plain", "Starry"));
             var irisSymbol = Option(CharacterMeshOptionType.Iris, "Iris (symbolic)", noMesh: true);
             irisSymbol.symbolic = true;
+            // Round eyes hold the iris two levels down (Round Eyes > Eye Whites > Iris, Lashes);
+            // goggles disallow the lashes.
+            var lashes = Option(CharacterMeshOptionType.Eyes, "Lashes");
+            var eyeWhites = Option(CharacterMeshOptionType.Eyes, "Eye Whites");
+            eyeWhites.requiredOtherMeshes = new[] { iris, lashes };
+            var goggles = Option(CharacterMeshOptionType.Accessory, "Goggles");
+            goggles.disallowedOtherMeshes = new[] { lashes };
             var roundEyes = Option(CharacterMeshOptionType.Eyes, "Round Eyes", poster: true, posterOrder: 2);
-            roundEyes.requiredOtherMeshes = new[] { iris };
+            roundEyes.requiredOtherMeshes = new[] { eyeWhites };
             var sleepyEyes = Option(CharacterMeshOptionType.Eyes, "Sleepy Eyes", poster: true, posterOrder: 2);
             sleepyEyes.requiredOtherMeshes = new[] { iris };
 
@@ -210,6 +217,7 @@ namespace Example
             {
                 Option(CharacterMeshOptionType.Accessory, "No Accessory", noMesh: true),
                 Option(CharacterMeshOptionType.Accessory, "Glasses", mats: Mats("glasses", "Black"), poster: true, posterOrder: 5),
+                goggles,
             });
             options.Add(CharacterMeshOptionType.Body, new[] { shirt, overalls });
             options.Add(CharacterMeshOptionType.Eyes, new[] { roundEyes, sleepyEyes });

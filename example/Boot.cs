@@ -43,6 +43,7 @@ namespace Example
             gm.closeUpVolume.weight = 0;
 
             gm.dialogueRunner = Wire.Obj<DialogueRunner>("Dialogue Runner", root);
+            gm.dialogueRunner.gameObject.AddComponent<DialogueSelectFix>().dialogueRunner = gm.dialogueRunner;
 
             gm.musicSource = Audio("Music", root, true);
             gm.jingleSource = Audio("Jingle", root, false);
@@ -111,9 +112,9 @@ namespace Example
 
             // Hat menu: the "no hat" button, then one spawned button per hat in the list
             var hatMenu = Wire.UI("Hat Menu", m, false);
-            var coinCount = Wire.Text("Coin Count", hatMenu, "Coins: 0");
+            var coinCount = Wire.At(Wire.Text("Coin Count", hatMenu, "Coins: 0"), 0, 100);
             var noHat = HatButton("No Hat", hatMenu);
-            var hatList = Wire.UI("Hat List", hatMenu);
+            var hatList = Wire.At(Wire.UI("Hat List", hatMenu), 200, 0);
             var hatsBack = Wire.Button("Back", hatMenu, menu.ToFirstMenu);
             Wire.Column(noHat.button, hatsBack);
 
@@ -177,8 +178,9 @@ namespace Example
             var visualsHighlight = Wire.Image("Highlight", visualsTab.transform, null, false);
             var controlsHighlight = Wire.Image("Highlight", controlsTab.transform, null, false);
 
-            // Audio: five volume sliders (0..100, 50 is unity gain) with their numbers
-            var audio = Wire.UI("Audio Submenu", m);
+            // Audio: five volume sliders (0..100, 50 is unity gain) with their numbers. The submenus
+            // sit right of the tabs, as they show together with them.
+            var audio = Wire.At(Wire.UI("Audio Submenu", m), 400, 0);
             string[] names = { "Master", "Music", "Sfx", "Ambiance", "Menu" };
             var sliders = new Slider[5];
             var numbers = new TMP_Text[5];
@@ -187,25 +189,36 @@ namespace Example
                 sliders[i] = Wire.Slider(names[i] + " Volume", audio, 0, 100, true, 50);
                 numbers[i] = Wire.Text("Number", sliders[i].transform, "50");
             }
-            Wire.Column(sliders);
+            var audioDone = Wire.Button("Done", audio, menu.ReturnStoredSelection);
+            Wire.Column(sliders[0], sliders[1], sliders[2], sliders[3], sliders[4], audioDone);
 
             // Visuals: full screen, quality and resolution
-            var visuals = Wire.UI("Visuals Submenu", m, false);
+            var visuals = Wire.At(Wire.UI("Visuals Submenu", m, false), 400, 0);
             var fullScreen = Wire.UI<Toggle>("Full Screen", visuals);
             var quality = Wire.UI<TMP_Dropdown>("Quality", visuals);
             quality.AddOptions(new List<string> { "Low", "Medium", "High" });
             var resolution = Wire.UI<TMP_Dropdown>("Resolution", visuals);
-            Wire.Column(fullScreen, quality, resolution);
+            var visualsDone = Wire.Button("Done", visuals, menu.ReturnStoredSelection);
+            Wire.Column(fullScreen, quality, resolution, visualsDone);
 
             // Controls: reset the binding overrides of one control scheme, or of all
-            var controls = Wire.UI("Controls Submenu", m, false);
+            var controls = Wire.At(Wire.UI("Controls Submenu", m, false), 400, 0);
             var resetKeyboard = Wire.Button("Reset Keyboard", controls);
             var resetGamepad = Wire.Button("Reset Gamepad", controls);
             var resetAll = Wire.Button("Reset All", controls);
-            Wire.Column(resetKeyboard, resetGamepad, resetAll);
+            var controlsDone = Wire.Button("Done", controls, menu.ReturnStoredSelection);
+            Wire.Column(resetKeyboard, resetGamepad, resetAll, controlsDone);
             ResetButton(resetKeyboard, "Keyboard&Mouse", false);
             ResetButton(resetGamepad, "Gamepad", false);
             ResetButton(resetAll, "", true);
+
+            // A tab shows its submenu and hands the focus to it; the submenu's Done gives it back.
+            audioTab.onPress.AddListener(menu.StoreSelection);
+            audioTab.onPress.AddListener(sliders[0].Select);
+            visualsTab.onPress.AddListener(menu.StoreSelection);
+            visualsTab.onPress.AddListener(fullScreen.Select);
+            controlsTab.onPress.AddListener(menu.StoreSelection);
+            controlsTab.onPress.AddListener(resetKeyboard.Select);
 
             Wire.Set(menu, "audioSubmenu", audio.gameObject);
             Wire.Set(menu, "audioBtnHighlight", audioHighlight.gameObject);

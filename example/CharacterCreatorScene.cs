@@ -11,6 +11,10 @@ namespace Example
     /// </summary>
     public static class CharacterCreatorScene
     {
+        /// <summary>The creator of the last scene built, and its wanted poster.</summary>
+        public static CharacterCreatorUI creator;
+        public static WantedPoster poster;
+
         public static CharacterCreatorUI Build()
         {
             Boot.Build();
@@ -30,17 +34,17 @@ namespace Example
             ui.materialButton = MaterialButtonPrefab("Material Button");
             ui.bigMaterialButton = MaterialButtonPrefab("Big Material Button");
 
-            ui.optionTypeMenu = Wire.UI("Option Types", u);
-            ui.skinBtn = TypeButton("Skin", u);
+            ui.optionTypeMenu = Wire.At(Wire.UI("Option Types", u), -600, 300);
+            ui.skinBtn = Wire.At(TypeButton("Skin", u), -600, 380);
             ui.skinBtn.label.SetText("Skin");
             ui.skinBtn.btn.onPress.AddListener(ui.LoadSkinOptions);
-            ui.optionMenu = Wire.UI("Options", u);
-            ui.bigMaterialsMenu = Wire.UI("Big Materials", u);
-            ui.materialsMenu = Wire.UI("Materials", u);
-            ui.materialsMenu2 = Wire.UI("Materials 2", u);
-            ui.materialsMenu3 = Wire.UI("Materials 3", u);
+            ui.optionMenu = Wire.At(Wire.UI("Options", u), -600, 100);
+            ui.bigMaterialsMenu = Wire.At(Wire.UI("Big Materials", u), -600, -100);
+            ui.materialsMenu = Wire.At(Wire.UI("Materials", u), -600, -160);
+            ui.materialsMenu2 = Wire.At(Wire.UI("Materials 2", u), -600, -220);
+            ui.materialsMenu3 = Wire.At(Wire.UI("Materials 3", u), -600, -280);
 
-            var eyes = Wire.UI("Eye Color", u, false);
+            var eyes = Wire.At(Wire.UI("Eye Color", u, false), -200, -100);
             ui.eyeColorSection = eyes.gameObject;
             ui.eyeHue = Wire.Slider("Hue", eyes, 0, 1, false, 0);
             ui.eyeSat = Wire.Slider("Saturation", eyes, 0, 1, false, 0);
@@ -50,17 +54,18 @@ namespace Example
             ui.eyeSat.onValueChanged.AddListener(v => ui.UpdateEyeColor());
             ui.eyeVal.onValueChanged.AddListener(v => ui.UpdateEyeColor());
 
-            var size = Wire.Slider("Size", u, 0.5f, 1.5f, false, 1);
+            var size = Wire.At(Wire.Slider("Size", u, 0.5f, 1.5f, false, 1), 600, -300);
             size.onValueChanged.AddListener(ui.SetSize);
             var start = Wire.Button("Start", u, ui.StartGame);
-            start.GetComponent<RectTransform>().anchoredPosition = new Vector2(600, -400);
+            Wire.At(start, 600, -400);
 
-            var poster = MainMenuScene.Poster(u, true);
+            poster = Wire.At(MainMenuScene.Poster(u, true), 500, 200);
             ui.onOptionSelected.AddListener(poster.Generate);
 
             // The character stands on a platform that the turn input rotates.
             ui.platform = Wire.Obj("Platform").transform;
             ui.chara = Character("Character", ui.platform);
+            creator = ui;
             return ui;
         }
 

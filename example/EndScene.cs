@@ -14,6 +14,11 @@ namespace Example
         public static Vector3 playerStart = new Vector3(0, 0, 0);
         public static Vector3 triggerPosition = new Vector3(3, 1, 0);
 
+        /// <summary>The objects of the last end scene built.</summary>
+        public static EndSequence sequence;
+        public static EndScreen screen;
+        public static CreditsScreen credits;
+
         public static EndSequence Build()
         {
             Boot.Build();
@@ -55,7 +60,7 @@ namespace Example
 
             // End screen and credits
             var canvas = Wire.Canvas("End Canvas", null);
-            var screen = Wire.UI<EndScreen>("End Screen", canvas.transform, false);
+            screen = Wire.UI<EndScreen>("End Screen", canvas.transform, false);
             Transform s = screen.transform;
             screen.sceneIndex = 0;
             var continueBtn = Wire.Button("Continue", s, seq.PlayEnding);
@@ -69,7 +74,7 @@ namespace Example
             screen.baseGameMessage = Wire.Text("Base Game Message", s, "Thanks for playing!").gameObject;
             screen.kaizoMessage = Wire.Text("Challenge Message", s, "You beat challenge mode!").gameObject;
 
-            var credits = Wire.UI<CreditsScreen>("Credits", canvas.transform, false);
+            credits = Wire.At(Wire.UI<CreditsScreen>("Credits", canvas.transform, false), 800, 0);
             Wire.Text("Text", credits.transform, "Trees Hate You\nA game about trees that hate you.");
             credits.otherScreen = screen;
             credits.backBtn = Wire.UI<Button>("Back", credits.transform);
@@ -79,6 +84,7 @@ namespace Example
 
             seq.endScreen = screen.gameObject;
             seq.continueBtn = continueBtn;
+            sequence = seq;
             return seq;
         }
     }

@@ -28,8 +28,8 @@ namespace Example
         public const string signNode = "Level1Sign";
         public static readonly string[] signLines = { "Forest Path: mind the trees.", "They hate you." };
 
-        public static GameManager gameManager;
         public static SceneStuff sceneStuff;
+        public static GameObject challengeTraps;
         public static BoxCollider floor;
         public static PlayerController player;
         public static Checkpoint checkpoint;
@@ -107,7 +107,7 @@ namespace Example
         /// <summary>Boot objects, the floor (top at y=0, length along z) and SceneStuff.</summary>
         static void Begin(int levelIndex, string music, float length)
         {
-            gameManager = Boot.Build();
+            boot = Boot.Build();
 
             floor = Wire.Obj<BoxCollider>("Floor");
             floor.tag = "Grass";
@@ -127,11 +127,11 @@ namespace Example
             Wire.Set(sceneStuff, "camConfiner", (Collider)bounds);
             Wire.Set(sceneStuff, "music", Clip(music));
             // Challenge-mode traps are switched on by SceneStuff in kaizo saves.
-            Wire.Set(sceneStuff, "challengeTraps", Wire.Obj("Challenge Traps", null, false));
+            Wire.Set(sceneStuff, "challengeTraps", challengeTraps = Wire.Obj("Challenge Traps", null, false));
         }
 
         /// <summary>A trigger across the path with its respawn point and a flag raised while it is the current one.</summary>
-        static Checkpoint BuildCheckpoint(Vector3 position)
+        public static Checkpoint BuildCheckpoint(Vector3 position)
         {
             var cp = Wire.Obj<Checkpoint>("Checkpoint");
             cp.transform.position = position;
@@ -171,9 +171,11 @@ namespace Example
             return trigger;
         }
 
+        static GameManager boot;
+
         static Yarn.Unity.DialogueRunner Runner()
         {
-            return (GameManager.instance != null ? GameManager.instance : gameManager).dialogueRunner;
+            return (GameManager.instance != null ? GameManager.instance : boot).dialogueRunner;
         }
 
         // ---- the player ----

@@ -42,7 +42,7 @@ namespace Example
             scroll.viewport = viewport;
             scroll.content = saveList;
             var savesBack = Wire.Button("Back", saveSelect, menu.ShowFirstMenu);
-            savesBack.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, -400);
+            Wire.At(savesBack, 0, -400);
 
             // Credits
             var credits = Wire.UI("Credits", m, false);
@@ -70,7 +70,7 @@ namespace Example
             // Level select: one row per act, level buttons spawned from prefabs
             var levelSelect = Wire.UI<LevelSelect>("Level Select", m, false);
             levelSelect.rows = new[] { Wire.UI("Act 1", levelSelect.transform), Wire.UI("Act 2", levelSelect.transform) };
-            levelSelect.rows[1].anchoredPosition = new Vector2(0, -120);
+            Wire.At(levelSelect.rows[1], 0, -120);
             var levelBtn = Wire.UI<LabeledButton>("Level Button", null);
             levelBtn.gameObject.AddComponent<Image>();
             levelBtn.btn = levelBtn.gameObject.AddComponent<CustomButton>();
@@ -81,7 +81,7 @@ namespace Example
             Host.MakePrefab(locked.gameObject);
             levelSelect.lockedBtn = locked.gameObject;
             var levelsBack = Wire.Button("Back", levelSelect.transform, menu.ShowSavesList);
-            levelsBack.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, -300);
+            Wire.At(levelsBack, 0, -300);
 
             var settings = Boot.SettingsMenu(m, menu.ShowFirstMenu, out Selectable settingsDefault);
 

@@ -1031,7 +1031,10 @@ namespace UnityEngine
         public static void Log(object message) { Console.WriteLine(message); }
         public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
         public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
-        public static void LogException(Exception exception) { Console.Error.WriteLine("Exception: " + exception); }
+        public static void LogException(Exception exception) { exceptions.Add(exception); Console.Error.WriteLine("Exception: " + exception); }
+
+        /// <summary>Stand-in only: every exception logged since the last Host.Reset.</summary>
+        public static readonly List<Exception> exceptions = new List<Exception>();
     }
 
     public static class Application

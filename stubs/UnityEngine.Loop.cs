@@ -95,6 +95,7 @@ namespace UnityEngine
             fixedAccumulator = 0;
             frameTime = 0.02f;
             Application.openedUrls.Clear();
+            Debug.exceptions.Clear();
             Application.quitRequested = false;
             Screen.ResetState();
             QualitySettings.ResetState();
