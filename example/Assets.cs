@@ -130,6 +130,7 @@ namespace Example
             h.rightHalf.SetParent(root.transform, false);
             h.rightHalf.gameObject.SetActive(false);
             h.aud = root.AddComponent<AudioSource>();
+            h.aud.clip = new AudioClip { name = name + " break" };
             Host.MakePrefab(root);
             hat.prefab = h;
             return hat;

@@ -47,6 +47,7 @@ namespace Example
 
             gm.musicSource = Audio("Music", root, true);
             gm.jingleSource = Audio("Jingle", root, false);
+            gm.jingleSource.clip = new AudioClip { name = "item jingle" };
             gm.menuNavSound = Audio("Menu Nav Sound", root, false);
 
             gm.fadeOutFeedbacks = Wire.Obj<MMF_Player>("Fade Out Feedbacks", root);

@@ -51,6 +51,7 @@ namespace Example
             seq.anim = treeGo.AddComponent<Animation>();
             seq.anim.clip = new AnimationClip { name = "ending", length = 3 };
             seq.aud = treeGo.AddComponent<AudioSource>();
+            seq.aud.clip = new AudioClip { name = "ending", length = 3 };
 
             var trigger = Wire.Obj<BoxCollider>("End Trigger");
             trigger.transform.position = triggerPosition;

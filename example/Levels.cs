@@ -58,7 +58,9 @@ namespace Example
             coinTrigger.radius = 0.5f;
             coin.gameObject.AddComponent<SimpleTriggerEvent>().onTrigger.AddListener(coin.Collect);
             Wire.Set(coin, "coinId", coinId);
-            Wire.Set(coin, "aud", coin.gameObject.AddComponent<AudioSource>());
+            var coinSound = coin.gameObject.AddComponent<AudioSource>();
+            coinSound.clip = Clip("coin");
+            Wire.Set(coin, "aud", coinSound);
             Wire.Set(coin, "heightCurve", AnimationCurve.EaseInOut(0, 0, 1, 1));
             Wire.Set(coin, "maxHeight", 30f);
             Wire.Set(coin, "ascendTime", 2f);

@@ -17,6 +17,8 @@ public class HatSO : ItemSO
 		// IndexOf returns -1 for a hat missing from settings, which then reaches SetHat.
 		var index = System.Array.IndexOf(GameManager.instance.settings.hats, this);
 		PlayerData.activeFile.SetHatState(this, HatState.Found);
+		// Recorded as the current hat so it is still worn after a respawn.
+		PlayerData.activeFile.currentHat = index;
 		PlayerController.instance.SetHat(index);
 	}
 	

@@ -23,7 +23,8 @@ public class HatThief : MonoBehaviour
             hat.transform.DOLocalRotate(Vector3.zero, 0.3f);
             tree.hat = hat;
             onSteal.Invoke();
-            // Minus one clears the player's worn hat.
+            // Minus one clears the player's worn hat, in the save too so a respawn does not put it back.
+            PlayerData.activeFile.currentHat = -1;
             PlayerController.instance.SetHat(-1);
         }
     }

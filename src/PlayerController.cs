@@ -121,7 +121,6 @@ public class PlayerController : MonoBehaviour
         Vector2 moveInput = blocked || tripping ? Vector2.zero : moveAction.ReadValue<Vector2>();
         Vector3 move = new Vector3(moveInput.x, 0, moveInput.y);
         Move(move);
-        lastMove = move;
         ChooseInteract();
         FixEyes();
     }

@@ -12,7 +12,8 @@ public class PlayerData
     public CharacterCreator.SerializeableChosenOptions appearance;
     public int checkpoint = -1;
     public int currentHat = -1;
-    public List<List<int>> deaths = new();
+    // One row per level; JsonUtility keeps a list of serializable rows, not a list of lists.
+    public List<DeathRow> deaths = new();
     public List<string> coinsCollected = new();
     public List<AxeType> axesBroken = new();
     public int fileId;
@@ -39,14 +40,14 @@ public class PlayerData
         while (deaths.Count < level + 1)
         {
             deaths.Add(new());
-            deaths.Last().Add(0);
+            deaths.Last().counts.Add(0);
             for (int i = 0; i < SceneStuff.inst.checkpoints.Length; i++)
             {
-                deaths.Last().Add(0);
+                deaths.Last().counts.Add(0);
             }
         }
         // checkpoint -1 maps to slot 0, so checkpoint k is counted at k + 1.
-        deaths[level][checkpoint + 1]++;
+        deaths[level].counts[checkpoint + 1]++;
     }
 
     public void RecordAxeBreak(AxeType axeType)
@@ -69,20 +70,20 @@ public class PlayerData
         while (deaths.Count < level + 1)
         {
             deaths.Add(new());
-            deaths.Last().Add(0);
+            deaths.Last().counts.Add(0);
             for (int i = 0; i < SceneStuff.inst.checkpoints.Length; i++)
             {
-                deaths.Last().Add(0);
+                deaths.Last().counts.Add(0);
             }
         }
         // A null checkpoint returns the sum for the whole level.
         if (checkpoint == null)
         {
-            return deaths[level].Sum();
+            return deaths[level].counts.Sum();
         }
         // A checkpoint not in the list gives -1, which reads slot 0, the "no checkpoint" count.
         int index = SceneStuff.inst != null ? Array.IndexOf(SceneStuff.inst.checkpoints, checkpoint) : -1;
-        return deaths[level][index + 1];
+        return deaths[level].counts[index + 1];
    }
 
     public void SetHatState(HatSO hat, HatState state)
@@ -94,6 +95,12 @@ public class PlayerData
             hatStates[index] = state;
         }
     }
+}
+
+[Serializable]
+public class DeathRow
+{
+    public List<int> counts = new();
 }
 
 [Serializable]

@@ -87,7 +87,7 @@ public class ProcRoots : MonoBehaviour
         }
         // Sub roots need maxIterations above 4 and at least 3 iterations left, so a child at half
         // size can still grow.
-        if (Random.value < chanceOfSubRoot && maxIterations > 4 && iteration < maxIterations - 3 && !Physics.CheckSphere(pos, 0.5f, growthLayerMask, QueryTriggerInteraction.Ignore))
+        if (Random.value < chanceOfSubRoot && maxIterations > 4 && iteration < maxIterations - 3 && !Physics.CheckSphere(transform.TransformPoint(pos), 0.5f, growthLayerMask, QueryTriggerInteraction.Ignore))
         {
             int turnAmount = Random.Range(-45, 45);
             Quaternion rot = Quaternion.Euler(0, turnAmount, 0) * transform.rotation;

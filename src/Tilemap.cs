@@ -239,7 +239,8 @@ public class Tilemap : MonoBehaviour
 
     private void Resize()
     {
-        // Cells outside the old size start empty; cells outside the new size are dropped.
+        // Cells outside the old size start empty; cells outside the new size are dropped with their
+        // objects.
         TileData<int> oldData = new TileData<int>(gridSize.x, gridSize.y, gridSize.z);
         TileData<GameObject> oldTiles = new TileData<GameObject>(gridSize.x, gridSize.y, gridSize.z);
 
@@ -261,6 +262,7 @@ public class Tilemap : MonoBehaviour
             }
         }
 
+        foreach (GameObject ob in tiles.data) if (ob != null && Array.IndexOf(oldTiles.data, ob) < 0) DestroyImmediate(ob);
         data = oldData;
         tiles = oldTiles;
 
@@ -399,6 +401,9 @@ public class Tilemap : MonoBehaviour
             }
             DestroyImmediate(groupOb);
         }
+        // Cells AddTileGroup stacked above the group's cells hold its pointer too.
+        int pointer = -(pos.x + pos.y * gridSize.x + pos.z * gridSize.x * gridSize.y) - 1;
+        for (int i = 0; i < data.data.Length; i++) if (data.data[i] == pointer) data.data[i] = 0;
         data[pos.x, pos.y, pos.z] = 0;
     }
 

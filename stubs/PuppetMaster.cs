@@ -8,7 +8,18 @@ namespace RootMotion.Dynamics
         public enum State { Alive, Dead, Frozen }
         public enum Mode { Active, Kinematic, Disabled }
 
-        public State state;
+        // Dead unpins the muscles: the limb bodies leave their joints and fall (and take forces) as a ragdoll.
+        public State state
+        {
+            get { return currentState; }
+            set
+            {
+                currentState = value;
+                if (value == State.Dead)
+                    foreach (Joint joint in GetComponentsInChildren<Joint>(true)) joint.connectedBody = null;
+            }
+        }
+        [SerializeField] State currentState;
         public Mode mode;
     }
 }

@@ -1179,9 +1179,17 @@ namespace UnityEngine
             return sw.ToString();
         }
 
+        /// <summary>Text that is not JSON throws ArgumentException, as Unity's does.</summary>
         public static T FromJson<T>(string json)
         {
-            return JsonConvert.DeserializeObject<T>(json, settings);
+            try
+            {
+                return JsonConvert.DeserializeObject<T>(json, settings);
+            }
+            catch (JsonException e)
+            {
+                throw new ArgumentException("JSON parse error: " + e.Message, e);
+            }
         }
     }
 

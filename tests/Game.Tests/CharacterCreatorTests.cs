@@ -222,6 +222,8 @@ namespace Game.Tests
             Click(Option("Sleepy Eyes"));
             ui.eyeVal.value = 0.5f;
             string[] look = Look(Chara);
+            Assert.Contains("Long Hair(Clone):hair Blonde", look);
+            Assert.Contains("Round Head(Clone):skin dark", look);
 
             Click(ui.GetComponentsInChildren<CustomButton>().Single(b => b.name == "Start"));
             Assert.True(Host.RunUntil(() => SceneName == "level1", 5));
@@ -294,7 +296,7 @@ namespace Game.Tests
             EventSystem.current.Submit();
             var poster = MainMenuScene.menu.saveList.GetComponentInChildren<WantedPoster>();
             var layers = poster.GetComponentsInChildren<Image>().Where(i => i.gameObject != poster.gameObject).ToDictionary(i => i.sprite.name, i => i.color);
-            Assert.Equal(new[] { "poster Long Hair", "poster Square Head", "poster Round Eyes" }, layers.Keys);
+            Assert.Equal(new[] { "poster Square Head", "poster Round Eyes", "poster Long Hair" }, layers.Keys);
             Assert.Equal(Assets.Options.posterHairOptions[1], layers["poster Long Hair"]);
             Assert.Equal(Assets.Options.posterSkinOptions[2], layers["poster Square Head"]);
             Assert.Equal(Color.white, layers["poster Round Eyes"]);

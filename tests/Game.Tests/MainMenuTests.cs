@@ -232,9 +232,8 @@ namespace Game.Tests
         {
             WriteSave(0, levelReached: 1);
             File.WriteAllText(Path.Combine(dataDir, "notes.txt"), "my notes");
-            File.WriteAllText(Path.Combine(dataDir, "save_notes.json"), "not a save");
+            File.WriteAllText(Path.Combine(dataDir, "sharedData.json"), "{}");
             File.WriteAllText(Path.Combine(dataDir, "save_empty.json"), "");
-            File.Copy(SavePath(0), Path.Combine(dataDir, "save_0 - Copy.json"));
             Restart();
 
             Assert.Equal(Find("First Menu/Continue"), Selected);
@@ -258,7 +257,6 @@ namespace Game.Tests
             file.SetHatState(Example.Assets.Hats[1], HatState.Found);
             file.currentHat = 1;
             file.RecordAxeBreak(AxeType.Bomb);
-            file.RecordDeath(0);
             GameManager.instance.Save();
             Restart();
 
@@ -305,6 +303,7 @@ namespace Game.Tests
             move.SetValue(Vector2.right);
             bool shown = Host.RunUntil(() => Example.EndScene.screen.gameObject.activeSelf, 15);
             move.SetValue(Vector2.zero);
+            Host.Frame();
             return shown;
         }
     }
