@@ -49,38 +49,23 @@ namespace Example
             Settings.defaultChara = DefaultChara();
         }
 
-        public static Mesh Mesh(string name)
-        {
-            if (!meshes.TryGetValue(name, out Mesh m))
-            {
-                m = new Mesh();
-                m.name = name;
-                meshes[name] = m;
-            }
-            return m;
-        }
+        public static Mesh Mesh(string name) => Named(meshes, name, () => new Mesh());
 
-        public static Material Material(string name)
-        {
-            if (!materials.TryGetValue(name, out Material m))
-            {
-                m = new Material(Shader.Find("Universal Render Pipeline/Lit"));
-                m.name = name;
-                materials[name] = m;
-            }
-            return m;
-        }
+        public static Material Material(string name) => Named(materials, name, () => new Material(Shader.Find("Universal Render Pipeline/Lit")));
 
-        public static Sprite Sprite(string name)
+        // A blank placeholder (the stand-in's Sprite holds no image data).
+        public static Sprite Sprite(string name) => Named(sprites, name, () => new Sprite());
+
+        /// <summary>The placeholder asset of that name, made on first use.</summary>
+        static T Named<T>(Dictionary<string, T> cache, string name, System.Func<T> make) where T : UnityEngine.Object
         {
-            if (!sprites.TryGetValue(name, out Sprite s))
+            if (!cache.TryGetValue(name, out T asset))
             {
-                // A blank placeholder (the stand-in's Sprite holds no image data).
-                s = new Sprite();
-                s.name = name;
-                sprites[name] = s;
+                asset = make();
+                asset.name = name;
+                cache[name] = asset;
             }
-            return s;
+            return asset;
         }
 
         /// <summary>

@@ -43,11 +43,7 @@ namespace Example
 
         public static void BuildLevel1()
         {
-            Begin(0, "forest music", 40);
-            player = BuildPlayer(playerStart);
-            checkpoint = BuildCheckpoint(checkpointPosition);
-            sceneStuff.checkpoints = new[] { checkpoint };
-            levelEnd = BuildLevelEnd(levelEndPosition);
+            Begin(0, "forest music", 40, checkpointPosition, levelEndPosition);
 
             // The coin floats above the ground and is collected on touch.
             coin = Wire.Obj<Coin>("Coin");
@@ -94,11 +90,7 @@ namespace Example
 
         public static void BuildLevel2()
         {
-            Begin(1, "grove music", 20);
-            player = BuildPlayer(playerStart);
-            checkpoint = BuildCheckpoint(level2CheckpointPosition);
-            sceneStuff.checkpoints = new[] { checkpoint };
-            levelEnd = BuildLevelEnd(level2EndPosition);
+            Begin(1, "grove music", 20, level2CheckpointPosition, level2EndPosition);
             coin = null;
             chest = null;
             chestTrigger = null;
@@ -106,8 +98,11 @@ namespace Example
             signTrigger = null;
         }
 
-        /// <summary>Boot objects, the floor (top at y=0, length along z) and SceneStuff.</summary>
-        static void Begin(int levelIndex, string music, float length)
+        /// <summary>
+        /// Boot objects, the floor (top at y=0, length along z), SceneStuff, the player at its start,
+        /// one checkpoint and the level end.
+        /// </summary>
+        static void Begin(int levelIndex, string music, float length, Vector3 checkpointAt, Vector3 levelEndAt)
         {
             boot = Boot.Build();
 
@@ -130,6 +125,11 @@ namespace Example
             Wire.Set(sceneStuff, "music", Clip(music));
             // Challenge-mode traps are switched on by SceneStuff in kaizo saves.
             Wire.Set(sceneStuff, "challengeTraps", challengeTraps = Wire.Obj("Challenge Traps", null, false));
+
+            player = BuildPlayer(playerStart);
+            checkpoint = BuildCheckpoint(checkpointAt);
+            sceneStuff.checkpoints = new[] { checkpoint };
+            levelEnd = BuildLevelEnd(levelEndAt);
         }
 
         /// <summary>A trigger across the path with its respawn point and a flag raised while it is the current one.</summary>

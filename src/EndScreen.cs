@@ -18,9 +18,10 @@ public class EndScreen : MonoBehaviour
 
 		// Only the message for the file's mode shows; finishing the base game unlocks kaizo mode
 		// for every file.
-		baseGameMessage.SetActive(!PlayerData.activeFile.Kaizo);
-		kaizoMessage.SetActive(PlayerData.activeFile.Kaizo);
-		if (!PlayerData.activeFile.Kaizo)
+		bool kaizo = PlayerData.activeFile.Kaizo;
+		baseGameMessage.SetActive(!kaizo);
+		kaizoMessage.SetActive(kaizo);
+		if (!kaizo)
 		{
 			PlayerData.sharedData.kaizoModeUnlocked = true;
 			GameManager.instance.SaveShared();

@@ -49,7 +49,7 @@ public class Tilemap : MonoBehaviour
     {
         // Stores the anchor as -(linear index)-1 so the anchor at index 0 still reads as negative,
         // -1; DestroyTileGroup decodes it with the same x, then y, then z order.
-        int index = -(positions[0].x + positions[0].y * gridSize.x + positions[0].z * gridSize.x * gridSize.y) - 1;
+        int index = GroupPointer(positions[0]);
 
         for (int i = 0; i < height; i++)
         {
@@ -262,7 +262,8 @@ public class Tilemap : MonoBehaviour
             }
         }
 
-        foreach (GameObject ob in tiles.data) if (ob != null && Array.IndexOf(oldTiles.data, ob) < 0) DestroyImmediate(ob);
+        var kept = new HashSet<GameObject>(oldTiles.data);
+        foreach (GameObject ob in tiles.data) if (ob != null && !kept.Contains(ob)) DestroyImmediate(ob);
         data = oldData;
         tiles = oldTiles;
 
@@ -370,6 +371,8 @@ public class Tilemap : MonoBehaviour
         }
     }
 
+    private int GroupPointer(Vector3Int anchor) => -(anchor.x + anchor.y * gridSize.x + anchor.z * gridSize.x * gridSize.y) - 1;
+
     private void DestroyTileGroup(int dataPt)
     {
         // Reverses the encoding in AddTileGroup; -1 is anchor index 0.
@@ -402,7 +405,7 @@ public class Tilemap : MonoBehaviour
             DestroyImmediate(groupOb);
         }
         // Cells AddTileGroup stacked above the group's cells hold its pointer too.
-        int pointer = -(pos.x + pos.y * gridSize.x + pos.z * gridSize.x * gridSize.y) - 1;
+        int pointer = GroupPointer(pos);
         for (int i = 0; i < data.data.Length; i++) if (data.data[i] == pointer) data.data[i] = 0;
         data[pos.x, pos.y, pos.z] = 0;
     }

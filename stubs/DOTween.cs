@@ -296,35 +296,17 @@ namespace DG.Tweening
             return Make(tr, duration, () => s = tr.position, p => tr.position = Snap(Lerp(s, endValue, p), snapping));
         }
 
-        public static Tweener DOMoveX(this Transform tr, float endValue, float duration, bool snapping = false)
-        {
-            float s = 0f;
-            return Make(tr, duration, () => s = tr.position.x, p =>
-            {
-                Vector3 v = tr.position;
-                v.x = Snap(s + (endValue - s) * p, snapping);
-                tr.position = v;
-            });
-        }
+        public static Tweener DOMoveX(this Transform tr, float endValue, float duration, bool snapping = false) => MoveAxis(tr, 0, endValue, duration, snapping);
+        public static Tweener DOMoveY(this Transform tr, float endValue, float duration, bool snapping = false) => MoveAxis(tr, 1, endValue, duration, snapping);
+        public static Tweener DOMoveZ(this Transform tr, float endValue, float duration, bool snapping = false) => MoveAxis(tr, 2, endValue, duration, snapping);
 
-        public static Tweener DOMoveY(this Transform tr, float endValue, float duration, bool snapping = false)
+        static Tweener MoveAxis(Transform tr, int axis, float endValue, float duration, bool snapping)
         {
             float s = 0f;
-            return Make(tr, duration, () => s = tr.position.y, p =>
+            return Make(tr, duration, () => s = tr.position[axis], p =>
             {
                 Vector3 v = tr.position;
-                v.y = Snap(s + (endValue - s) * p, snapping);
-                tr.position = v;
-            });
-        }
-
-        public static Tweener DOMoveZ(this Transform tr, float endValue, float duration, bool snapping = false)
-        {
-            float s = 0f;
-            return Make(tr, duration, () => s = tr.position.z, p =>
-            {
-                Vector3 v = tr.position;
-                v.z = Snap(s + (endValue - s) * p, snapping);
+                v[axis] = Snap(s + (endValue - s) * p, snapping);
                 tr.position = v;
             });
         }

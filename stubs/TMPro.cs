@@ -53,7 +53,7 @@ namespace TMPro
         [SerializeField] private TMP_Text _captionText;
         [SerializeField] private List<OptionData> _options = new List<OptionData>();
         [SerializeField] private int _value;
-        [SerializeField] private UnityEvent<int> _onValueChanged = new UnityEvent<int>();
+        public UnityEvent<int> onValueChanged = new UnityEvent<int>();
 
         /// <summary>Shows the chosen option's text in RefreshShownValue.</summary>
         public TMP_Text captionText
@@ -68,12 +68,6 @@ namespace TMPro
             set { _options = value; RefreshShownValue(); }
         }
 
-        public UnityEvent<int> onValueChanged
-        {
-            get { return _onValueChanged; }
-            set { _onValueChanged = value; }
-        }
-
         /// <summary>
         /// Ignored while there are no options or when unchanged; otherwise clamped to the option
         /// indices, shown, and onValueChanged invoked.
@@ -86,7 +80,7 @@ namespace TMPro
                 if (value == _value || _options.Count == 0) return;
                 _value = Mathf.Clamp(value, 0, _options.Count - 1);
                 RefreshShownValue();
-                _onValueChanged.Invoke(_value);
+                onValueChanged.Invoke(_value);
             }
         }
 

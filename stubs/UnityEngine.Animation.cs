@@ -165,7 +165,7 @@ namespace UnityEngine
 
         private static void UpdateAll()
         {
-            foreach (Animator a in Host.Live<Animator>().ToList())
+            foreach (Animator a in Host.Live<Animator>())
                 if (a != null && a.isActiveAndEnabled) a.Step(Time.deltaTime * a.speed);
         }
     }
@@ -195,7 +195,7 @@ namespace UnityEngine
 
         private static void UpdateAll()
         {
-            foreach (Animation a in Host.Live<Animation>().ToList())
+            foreach (Animation a in Host.Live<Animation>())
                 if (a != null && a.isActiveAndEnabled && a.remaining > 0f)
                     a.remaining = Math.Max(0f, a.remaining - Time.deltaTime);
         }

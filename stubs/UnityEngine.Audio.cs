@@ -78,7 +78,7 @@ namespace UnityEngine
 
         private static void UpdateAll()
         {
-            foreach (AudioSource a in Host.Live<AudioSource>().ToList())
+            foreach (AudioSource a in Host.Live<AudioSource>())
                 if (a != null && a.isActiveAndEnabled) a.Advance(Time.unscaledDeltaTime);
         }
     }

@@ -391,7 +391,7 @@ namespace UnityEngine
         public static void Simulate(float step)
         {
             const float MaxAngularSpeed = 7f;
-            foreach (Rigidbody rb in new List<Rigidbody>(Host.Live<Rigidbody>()))
+            foreach (Rigidbody rb in Host.Live<Rigidbody>())
             {
                 if (!rb.gameObject.activeInHierarchy) { rb.ClearPending(); rb.hasMove = false; continue; }
                 if (rb.hasMove) { rb.transform.position = rb.movePos; rb.hasMove = false; }
@@ -624,7 +624,7 @@ namespace UnityEngine
 
         static IEnumerable<(Collider, Shape)> Candidates(int layerMask, QueryTriggerInteraction q)
         {
-            foreach (Collider c in new List<Collider>(Host.Live<Collider>()))
+            foreach (Collider c in Host.Live<Collider>())
             {
                 if (!c.enabled || !c.gameObject.activeInHierarchy) continue;
                 if ((layerMask & (1 << c.gameObject.layer)) == 0) continue;

@@ -237,13 +237,7 @@ namespace UnityEngine.UI
         [SerializeField] private float _maxValue = 1f;
         [SerializeField] private bool _wholeNumbers;
         [SerializeField] private float _value;
-        [SerializeField] private UnityEvent<float> _onValueChanged = new UnityEvent<float>();
-
-        public UnityEvent<float> onValueChanged
-        {
-            get { return _onValueChanged; }
-            set { _onValueChanged = value; }
-        }
+        public UnityEvent<float> onValueChanged = new UnityEvent<float>();
 
         public float minValue
         {
@@ -276,7 +270,7 @@ namespace UnityEngine.UI
             if (_wholeNumbers) v = Mathf.Round(v);
             if (v == _value) return;
             _value = v;
-            if (sendCallback) _onValueChanged.Invoke(v);
+            if (sendCallback) onValueChanged.Invoke(v);
         }
 
         float stepSize
@@ -316,13 +310,7 @@ namespace UnityEngine.UI
     public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
     {
         [SerializeField] private bool _isOn;
-        [SerializeField] private UnityEvent<bool> _onValueChanged = new UnityEvent<bool>();
-
-        public UnityEvent<bool> onValueChanged
-        {
-            get { return _onValueChanged; }
-            set { _onValueChanged = value; }
-        }
+        public UnityEvent<bool> onValueChanged = new UnityEvent<bool>();
 
         /// <summary>A change invokes onValueChanged.</summary>
         public bool isOn
@@ -332,7 +320,7 @@ namespace UnityEngine.UI
             {
                 if (_isOn == value) return;
                 _isOn = value;
-                _onValueChanged.Invoke(value);
+                onValueChanged.Invoke(value);
             }
         }
 
