@@ -44,6 +44,7 @@ namespace Example
                 new LevelInfo { displayName = "Forest Path", loadName = "level1", act = 1 },
                 new LevelInfo { displayName = "Old Grove", loadName = "level2", act = 1 },
                 new LevelInfo { displayName = "The End", loadName = "end", act = 2 },
+                new LevelInfo { displayName = "Afterlife", loadName = "afterlife", act = 2 },
             };
             Settings.hats = Hats;
             Settings.defaultChara = DefaultChara();
@@ -116,6 +117,9 @@ namespace Example
             h.rightHalf.gameObject.SetActive(false);
             h.aud = root.AddComponent<AudioSource>();
             h.aud.clip = new AudioClip { name = name + " break" };
+            // What a hat thief's trigger notices.
+            var trigger = root.AddComponent<SphereCollider>();
+            trigger.isTrigger = true;
             Host.MakePrefab(root);
             hat.prefab = h;
             return hat;

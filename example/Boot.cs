@@ -111,11 +111,12 @@ namespace Example
             var yes = Wire.Button("Yes", quitConfirm, menu.Quit);
             Wire.Row(no, yes);
 
-            // Hat menu: the "no hat" button, then one spawned button per hat in the list
+            // Hat menu: the "no hat" button, then one spawned button per hat in the list, laid out in a row
             var hatMenu = Wire.UI("Hat Menu", m, false);
             var coinCount = Wire.At(Wire.Text("Coin Count", hatMenu, "Coins: 0"), 0, 100);
             var noHat = HatButton("No Hat", hatMenu);
             var hatList = Wire.At(Wire.UI("Hat List", hatMenu), 200, 0);
+            hatList.gameObject.AddComponent<HorizontalLayoutGroup>().spacing = 200;
             var hatsBack = Wire.Button("Back", hatMenu, menu.ToFirstMenu);
             Wire.Column(noHat.button, hatsBack);
 

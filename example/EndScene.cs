@@ -8,6 +8,7 @@ namespace Example
     /// The "end" scene: the player on a strip of ground; walking into the trigger starts the
     /// EndSequence (the player turns and waves while a tree flies in from behind), which then shows
     /// the end screen (EndScreen) with continue, credits (CreditsScreen), main menu and links.
+    /// Continue plays the ending clip, whose events fade out and load the afterlife.
     /// </summary>
     public static class EndScene
     {
@@ -49,7 +50,12 @@ namespace Example
             seq.cineCam = Wire.Obj<CinemachineCamera>("End Camera", treeGo.transform, false);
             seq.cineCam.Priority = 20;
             seq.anim = treeGo.AddComponent<Animation>();
-            seq.anim.clip = new AnimationClip { name = "ending", length = 3 };
+            // The clip's events: the fade starts with it, and at its end the afterlife loads.
+            seq.anim.clip = new AnimationClip { name = "ending", length = 3, events = new[]
+            {
+                new AnimationEvent { time = 0, functionName = nameof(EndSequence.StartFade) },
+                new AnimationEvent { time = 3, functionName = nameof(EndSequence.ToAfterlife) },
+            } };
             seq.aud = treeGo.AddComponent<AudioSource>();
             seq.aud.clip = new AudioClip { name = "ending", length = 3 };
 

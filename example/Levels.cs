@@ -11,7 +11,8 @@ namespace Example
     /// The "level1" and "level2" scenes, and the player prefab as a level holds it. Level 1 lays out
     /// along +z from the player's start: checkpoint at z=5, level end at z=12; the coin, the chest and
     /// the road sign stand to the side (x = ±3) so walking straight ahead does not touch them.
-    /// Level 2 is a floor, the player, a checkpoint and a level end.
+    /// Level 2 is a floor, the player, a checkpoint and a level end; the afterlife, after the end, a
+    /// floor where the player wakes up.
     /// The object fields point into the level built last.
     /// </summary>
     public static class Levels
@@ -40,6 +41,7 @@ namespace Example
         public static HatSO chestItem;
         public static RoadSign sign;
         public static InteractionTrigger signTrigger;
+        public static WakeUpSequence wakeUp;
 
         public static void BuildLevel1()
         {
@@ -91,20 +93,26 @@ namespace Example
         public static void BuildLevel2()
         {
             Begin(1, "grove music", 20, level2CheckpointPosition, level2EndPosition);
+        }
+
+        public static void BuildAfterlife()
+        {
+            Begin(3, "afterlife music", 20, null, null);
+            wakeUp = Wire.Obj<WakeUpSequence>("Wake Up Sequence");
+        }
+
+        /// <summary>
+        /// Boot objects, the floor (top at y=0, length along z), SceneStuff, the player at its start,
+        /// and, where given, one checkpoint and the level end.
+        /// </summary>
+        static void Begin(int levelIndex, string music, float length, Vector3? checkpointAt, Vector3? levelEndAt)
+        {
+            boot = Boot.Build();
             coin = null;
             chest = null;
             chestTrigger = null;
             sign = null;
             signTrigger = null;
-        }
-
-        /// <summary>
-        /// Boot objects, the floor (top at y=0, length along z), SceneStuff, the player at its start,
-        /// one checkpoint and the level end.
-        /// </summary>
-        static void Begin(int levelIndex, string music, float length, Vector3 checkpointAt, Vector3 levelEndAt)
-        {
-            boot = Boot.Build();
 
             floor = Wire.Obj<BoxCollider>("Floor");
             floor.tag = "Grass";
@@ -127,9 +135,10 @@ namespace Example
             Wire.Set(sceneStuff, "challengeTraps", challengeTraps = Wire.Obj("Challenge Traps", null, false));
 
             player = BuildPlayer(playerStart);
-            checkpoint = BuildCheckpoint(checkpointAt);
+            if (checkpointAt == null) return;
+            checkpoint = BuildCheckpoint(checkpointAt.Value);
             sceneStuff.checkpoints = new[] { checkpoint };
-            levelEnd = BuildLevelEnd(levelEndAt);
+            levelEnd = BuildLevelEnd(levelEndAt.Value);
         }
 
         /// <summary>A trigger across the path with its respawn point and a flag raised while it is the current one.</summary>

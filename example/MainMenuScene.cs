@@ -67,10 +67,11 @@ namespace Example
             var fileBack = Wire.Button("Back", fileConfirm, menu.ShowSavesList);
             Wire.Column(fileContinue, fileLevels, fileDelete, fileBack);
 
-            // Level select: one row per act, level buttons spawned from prefabs
+            // Level select: one row per act, level buttons spawned from prefabs and laid out in it
             var levelSelect = Wire.UI<LevelSelect>("Level Select", m, false);
             levelSelect.rows = new[] { Wire.UI("Act 1", levelSelect.transform), Wire.UI("Act 2", levelSelect.transform) };
             Wire.At(levelSelect.rows[1], 0, -120);
+            foreach (RectTransform row in levelSelect.rows) row.gameObject.AddComponent<HorizontalLayoutGroup>().spacing = 200;
             var levelBtn = Wire.UI<LabeledButton>("Level Button", null);
             levelBtn.gameObject.AddComponent<Image>();
             levelBtn.btn = levelBtn.gameObject.AddComponent<CustomButton>();

@@ -15,6 +15,7 @@ namespace Example
             SceneManager.Register("level2", 2, () => Levels.BuildLevel2());
             SceneManager.Register("characterCreator", 3, () => CharacterCreatorScene.Build());
             SceneManager.Register("end", 4, () => EndScene.Build());
+            SceneManager.Register("afterlife", 5, () => Levels.BuildAfterlife());
         }
 
         /// <summary>

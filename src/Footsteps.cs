@@ -25,7 +25,7 @@ public class Footsteps : MonoBehaviour
         lastYs = new float[feet.Length];
         for (int i = 0; i < lastYs.Length; i++)
         {
-            lastYs[i] = feet[i].position.y;
+            lastYs[i] = feet[i].position.y - transform.position.y;
         }
     }
 

@@ -215,6 +215,9 @@ public class GameManager : MonoBehaviour
 	public void JumpToLevel(string level)
 	{
 		if(transitioning) return;
+		// A jump from the menus starts the level being loaded (the first one for a scene outside
+		// the list), not the last one played.
+		currentLevel = Mathf.Max(0, Array.FindIndex(settings.levels, l => l.loadName == level));
 		StartCoroutine(TransitionLevel(level));
 	}
 

@@ -46,6 +46,8 @@ public class PlayerData
                 deaths.Last().counts.Add(0);
             }
         }
+        // A row padded in a scene with fewer checkpoints grows to the slot it counts.
+        while (deaths[level].counts.Count < checkpoint + 2) deaths[level].counts.Add(0);
         // checkpoint -1 maps to slot 0, so checkpoint k is counted at k + 1.
         deaths[level].counts[checkpoint + 1]++;
     }
@@ -83,6 +85,7 @@ public class PlayerData
         }
         // A checkpoint not in the list gives -1, which reads slot 0, the "no checkpoint" count.
         int index = SceneStuff.inst != null ? Array.IndexOf(SceneStuff.inst.checkpoints, checkpoint) : -1;
+        while (deaths[level].counts.Count < index + 2) deaths[level].counts.Add(0);
         return deaths[level].counts[index + 1];
    }
 

@@ -253,6 +253,13 @@ public class Tilemap : MonoBehaviour
                     if (x < data.xSize && y < data.ySize && z < data.zSize)
                     {
                         oldData[x, y, z] = data[x, y, z];
+                        // A group pointer encodes its anchor with the grid size, so it is encoded
+                        // again for the new one.
+                        int index = -(data[x, y, z] + 1);
+                        if (index >= 0)
+                        {
+                            oldData[x, y, z] = GroupPointer(new Vector3Int(index % data.xSize, (index / data.xSize) % data.ySize, index / (data.xSize * data.ySize)));
+                        }
                     }
                     if (x < tiles.xSize && y < tiles.ySize && z < tiles.zSize)
                     {

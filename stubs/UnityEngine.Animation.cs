@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: animation (Animator with parameters and timed states, Avatar skeleton, legacy Animation).
+// Stand-in for the Unity engine: animation (Animator with parameters and timed states, Avatar skeleton, legacy Animation with clip events).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,6 +29,15 @@ namespace UnityEngine
     {
         // Settable here; seconds.
         public float length { get; set; } = 1f;
+        // In time order.
+        public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
+    }
+
+    // A call, by method name, to the scripts of the object that plays the clip, at time seconds into it.
+    public class AnimationEvent
+    {
+        public float time;
+        public string functionName;
     }
 
     public struct AnimatorStateInfo
@@ -170,11 +179,14 @@ namespace UnityEngine
         }
     }
 
-    // Legacy Animation component: Play runs its clip (1 s when it has none) in scaled time.
+    // Legacy Animation component: Play runs its clip (1 s when it has none) in scaled time and sends
+    // the clip's events as play reaches them.
     public class Animation : Behaviour
     {
         [field: SerializeField] public AnimationClip clip { get; set; }
         [NonSerialized] private float remaining;
+        [NonSerialized] private float elapsed;
+        [NonSerialized] private int nextEvent;
 
         // Stand-in only: how many times Play was called.
         [NonSerialized] public int playCount;
@@ -190,14 +202,21 @@ namespace UnityEngine
         {
             playCount++;
             remaining = clip != null ? clip.length : 1f;
+            elapsed = 0f;
+            nextEvent = 0;
             return true;
         }
 
         private static void UpdateAll()
         {
             foreach (Animation a in Host.Live<Animation>())
-                if (a != null && a.isActiveAndEnabled && a.remaining > 0f)
-                    a.remaining = Math.Max(0f, a.remaining - Time.deltaTime);
+            {
+                if (a == null || !a.isActiveAndEnabled || a.remaining <= 0f) continue;
+                a.remaining = Math.Max(0f, a.remaining - Time.deltaTime);
+                a.elapsed += Time.deltaTime;
+                while (a.clip != null && a.nextEvent < a.clip.events.Length && a.clip.events[a.nextEvent].time <= a.elapsed + 1e-4f)
+                    Host.SendToObject(a.gameObject, a.clip.events[a.nextEvent++].functionName, null);
+            }
         }
     }
 }

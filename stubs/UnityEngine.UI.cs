@@ -1,4 +1,4 @@
-// Stand-in for Unity's UI: RectTransform, Canvas, CanvasGroup and UnityEngine.UI (Graphic, Image, Selectable with navigation, Button, Slider, Toggle, ScrollRect).
+// Stand-in for Unity's UI: RectTransform, Canvas, CanvasGroup and UnityEngine.UI (Graphic, Image, Selectable with navigation, Button, Slider, Toggle, ScrollRect, HorizontalLayoutGroup).
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -332,6 +332,30 @@ namespace UnityEngine.UI
 
         public virtual void OnPointerClick(PointerEventData eventData) { Flip(); }
         public virtual void OnSubmit(BaseEventData eventData) { Flip(); }
+    }
+
+    /// <summary>
+    /// Places its active children in a row from its origin, spacing units apart, when enabled and
+    /// late in each frame (no sizes are computed, so spacing is the whole step).
+    /// </summary>
+    public class HorizontalLayoutGroup : UIBehaviour
+    {
+        [field: SerializeField] public float spacing { get; set; }
+
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            LateUpdate();
+        }
+
+        void LateUpdate()
+        {
+            int i = 0;
+            foreach (Transform child in transform)
+            {
+                if (child.gameObject.activeSelf && child is RectTransform rt) rt.anchoredPosition = new Vector2(spacing * i++, 0);
+            }
+        }
     }
 
     public class ScrollRect : UIBehaviour

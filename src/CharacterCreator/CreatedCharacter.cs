@@ -669,7 +669,7 @@ namespace CharacterCreator
 				{
 					FixHairCutoff();
 				}
-				if (option.optionType == CharacterMeshOptionType.Eyes)
+				if (option.optionType == CharacterMeshOptionType.Eyes || option.optionType == CharacterMeshOptionType.Iris)
 					UpdateIrisColor();
 			}
         }

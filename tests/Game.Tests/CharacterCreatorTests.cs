@@ -79,6 +79,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "iris Plain", "iris Starry" }, In<MaterialOptionButton>(ui.bigMaterialsMenu).Select(b => b.iconHolder.sprite.name));
             Click(In<MaterialOptionButton>(ui.bigMaterialsMenu)[1]);
             Assert.Equal("iris Starry", Mat(Part("Iris")));
+            Assert.Equal(Color.blue, Part("Iris").material.GetColor("_IrisColor"));
         }
 
         [Fact]

@@ -6,7 +6,6 @@ using MoreMountains.Feedbacks;
 using Unity.Cinemachine;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Game.Tests
@@ -83,6 +82,9 @@ namespace Game.Tests
         [Fact]
         public void CheckpointsAreMarkedSavedAndRespawnedAt()
         {
+            // A death in level 2 pads level 1's row for level 2's one checkpoint.
+            Load("level2");
+            DieAndRespawn();
             LoadTwoCheckpoints();
             Host.Frame();
             WalkTo(Levels.checkpointPosition + Vector3.forward, () => File.Exists(SavePath));
@@ -285,16 +287,15 @@ namespace Game.Tests
             Assert.True(sequence.aud.isPlaying);
             Assert.True(sequence.anim.isPlaying);
 
-            // The ending clip's events: the fade, then on to the level after the end.
-            GameManager.instance.settings.levels = GameManager.instance.settings.levels
-                .Append(new LevelInfo { displayName = "Afterlife", loadName = "afterlife", act = 2 }).ToArray();
-            SceneManager.Register("afterlife", -1, Levels.BuildLevel2);
-            sequence.StartFade();
-            Host.Run(3);
-            Assert.Equal(1, GameManager.instance.fadeout.alpha);
-            sequence.ToAfterlife();
-            Assert.True(Host.RunUntil(() => SceneName == "afterlife", 3));
+            // The ending clip's events fade out, then load the level after the end, where the player wakes up.
+            Host.Run(2.9f);
+            Assert.Equal("end", SceneName);
+            Assert.True(GameManager.instance.fadeout.alpha > 0.9f);
+            Assert.True(Host.RunUntil(() => SceneName == "afterlife" && PlayerController.instance != null, 1));
             Assert.Equal(3, Saved().levelReached);
+            Host.Frame();
+            Assert.True(PlayerController.instance.blocked);
+            Assert.True(Host.RunUntil(() => !PlayerController.instance.blocked, 6));
         }
 
         [Fact]

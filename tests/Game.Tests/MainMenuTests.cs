@@ -163,8 +163,11 @@ namespace Game.Tests
             RectTransform[] rows = Find("Level Select").GetComponent<LevelSelect>().rows;
             Assert.Equal(new[] { "Forest Path", "Old Grove" }, rows[0].GetComponentsInChildren<LabeledButton>().Select(b => b.label.text));
             Assert.Empty(rows[1].GetComponentsInChildren<LabeledButton>());
-            Assert.Equal(1, rows[1].childCount);
+            Assert.Equal(2, rows[1].childCount);
             Assert.Equal(rows[0].GetChild(0).gameObject, Selected);
+            EventSystem.current.Move(MoveDirection.Right);
+            Assert.Equal(rows[0].GetChild(1).gameObject, Selected);
+            EventSystem.current.Move(MoveDirection.Left);
 
             Submit();
             Assert.True(LoadedLevel("level1"));
@@ -282,14 +285,16 @@ namespace Game.Tests
             Assert.True(ReachEndScreen());
             Assert.True(Example.EndScene.screen.baseGameMessage.activeSelf);
             Assert.False(Example.EndScene.screen.kaizoMessage.activeSelf);
-            Restart();
+            EventSystem.Click(Example.EndScene.screen.transform.Find("Main Menu").gameObject);
+            Assert.True(Host.RunUntil(() => Menu != null, 1));
 
             Assert.True(Shown("First Menu/Challenge Mode"));
             Submit("First Menu/Challenge Mode");
             Assert.True(Shown("Character Choice/Challenge Info"));
             Submit();
-            Assert.True(Saved(1).kaizo);
             Assert.True(LoadedLevel("level1"));
+            // The new file starts at the first level, not at the end the last one reached.
+            Assert.True(Saved(1).kaizo && Saved(1).levelReached == 0);
             Load("end");
             Assert.True(ReachEndScreen());
             Assert.False(Example.EndScene.screen.baseGameMessage.activeSelf);

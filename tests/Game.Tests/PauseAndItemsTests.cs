@@ -97,6 +97,11 @@ namespace Game.Tests
             Assert.Equal("Coins: 3", Menu.transform.Find("Hat Menu/Coin Count").GetComponent<TMP_Text>().text);
             Assert.Equal("No Hat", Selected);
             Assert.Equal(Assets.Hats.Length, Menu.transform.Find("Hat Menu/Hat List").childCount);
+            foreach (int i in new[] { 0, 1 })
+            {
+                EventSystem.current.Move(MoveDirection.Right);
+                Assert.Same(HatButton(i).gameObject, EventSystem.current.currentSelectedGameObject);
+            }
             Assert.Same(HatButton(0).unknownIcon, HatButton(0).icon.sprite);
             EventSystem.Click(HatButton(0).gameObject);
             Assert.Equal(-1, Save.currentHat);
@@ -254,8 +259,6 @@ namespace Game.Tests
         static HatThief BuildThiefScene()
         {
             HatThief thief = null;
-            // The worn hat's own collider is what the thief's trigger notices.
-            Assets.Hats[0].prefab.gameObject.AddComponent<SphereCollider>().isTrigger = true;
             Host.BuildScene("thief", () =>
             {
                 Levels.BuildLevel1();

@@ -149,7 +149,8 @@ namespace Game.Tests
         [Fact]
         public void WakeUpKeepsThePlayerDownForFiveSeconds()
         {
-            var player = Scene(() => Wire.Obj<WakeUpSequence>("Wake Up"));
+            Load("afterlife");
+            var player = Player;
             Action("Move").SetValue(new Vector2(0, 1));
             Host.Run(0.5f);
             Assert.True(Playing(player.anim, "lyingDown"));
@@ -284,7 +285,8 @@ namespace Game.Tests
         [InlineData("Rock", "step")]
         public void FootstepPlaysTheClipOfTheSurface(string surface, string clip)
         {
-            var player = Scene(() => floor.tag = surface);
+            // On a 1 m platform, so standing still plays no step.
+            var player = Scene(() => { floor.tag = surface; floor.transform.position += Vector3.up; }, Vector3.up);
             var steps = player.GetComponent<Footsteps>();
             Transform foot = steps.feet[0];
             foot.position += Vector3.up * 0.3f;

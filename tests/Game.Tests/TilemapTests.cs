@@ -269,6 +269,9 @@ namespace Game.Tests
             map.ChangeTile(Cell(5, 5), Crate);
             var crate = map.tiles[5, 0, 5];
             var oldPieces = Pieces.ToArray();
+            // A group placed before the resize still falls whole after it.
+            var run = Asset<LineTile>(t => { t.endTile = Prefab("End"); t.middleTile = Prefab("Middle"); }).GetObjects(Cell(2, 4), Cell(4, 4));
+            map.AddTileGroup(run[0], new List<Vector3Int> { Cell(2, 4), Cell(3, 4), Cell(4, 4) });
             map.gridSize = new Vector3Int(9, 2, 9);
 
             map.Regenerate();
@@ -278,6 +281,8 @@ namespace Game.Tests
             Assert.True(crate == null && oldPieces.All(p => p == null));
             Assert.Equal(new Vector3(22, 0, 22), map.tiles[5, 0, 5].transform.position);
             Assert.Equal(new[] { new Bounds(new Vector3(4, 1, 4), new Vector3(8, 2, 8)) }, Colliders);
+            map.ChangeTile(Cell(4, 4), -1);
+            Assert.True(run[0] == null);
 
             crate = map.tiles[5, 0, 5];
             map.gridSize = new Vector3Int(4, 2, 4);
