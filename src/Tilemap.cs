@@ -255,10 +255,9 @@ public class Tilemap : MonoBehaviour
                         oldData[x, y, z] = data[x, y, z];
                         // A group pointer encodes its anchor with the grid size, so it is encoded
                         // again for the new one.
-                        int index = -(data[x, y, z] + 1);
-                        if (index >= 0)
+                        if (data[x, y, z] < 0)
                         {
-                            oldData[x, y, z] = GroupPointer(new Vector3Int(index % data.xSize, (index / data.xSize) % data.ySize, index / (data.xSize * data.ySize)));
+                            oldData[x, y, z] = GroupPointer(GroupAnchor(data[x, y, z], data.xSize, data.ySize));
                         }
                     }
                     if (x < tiles.xSize && y < tiles.ySize && z < tiles.zSize)
@@ -380,15 +379,22 @@ public class Tilemap : MonoBehaviour
 
     private int GroupPointer(Vector3Int anchor) => -(anchor.x + anchor.y * gridSize.x + anchor.z * gridSize.x * gridSize.y) - 1;
 
-    private void DestroyTileGroup(int dataPt)
+    /// <summary>
+    /// Reverses GroupPointer for a grid xSize by ySize wide; -1 is anchor index 0.
+    /// </summary>
+    private static Vector3Int GroupAnchor(int dataPt, int xSize, int ySize)
     {
-        // Reverses the encoding in AddTileGroup; -1 is anchor index 0.
         int index = -(dataPt + 1);
 
-        Vector3Int groupPosition = new Vector3Int(index % gridSize.x,
-                                                 (index / gridSize.x) % gridSize.y,
-                                                 index / (gridSize.x * gridSize.y));
-        DestroyTileGroup(groupPosition);
+        return new Vector3Int(index % xSize,
+                              (index / xSize) % ySize,
+                              index / (xSize * ySize));
+    }
+
+    private void DestroyTileGroup(int dataPt)
+    {
+        // Reverses the encoding in AddTileGroup.
+        DestroyTileGroup(GroupAnchor(dataPt, gridSize.x, gridSize.y));
     }
 
     private void DestroyTileGroup(Vector3Int pos)
