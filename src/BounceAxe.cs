@@ -34,7 +34,7 @@ public class BounceAxe : HeldAxe
     private void OnTriggerEnter(Collider other)
     {
         // Only layers in layerMask break the axe, and only during that swing window.
-        if (swinging && InLayerMask(other.gameObject.layer, layerMask))
+        if (!broken && swinging && InLayerMask(other.gameObject.layer, layerMask))
         {
             broken = true;
             // Made physical and unparented so it can fly off on its own.

@@ -32,13 +32,12 @@ public class Checkpoint : MonoBehaviour
             if (currCheck >= 0 && SceneStuff.inst.checkpoints.Length > currCheck) SceneStuff.inst.checkpoints[currCheck].onCheckpointUnreached.Invoke();
 
             onCheckpointReached.Invoke();
-            // Saved index is set before the replay check below reads it.
             PlayerData.activeFile.checkpoint = index;
             if (GameManager.instance.replayMode)
             {
                 // In replay mode, saving resumes only once the player is back at the furthest
-                // level reached.
-                if (GameManager.instance.currentLevel >= PlayerData.activeFile.levelReached && index >= PlayerData.activeFile.checkpoint)
+                // level reached, at or past the checkpoint held before this one.
+                if (GameManager.instance.currentLevel >= PlayerData.activeFile.levelReached && index >= currCheck)
                 {
                     GameManager.instance.replayMode = false;
                     GameManager.instance.Save();

@@ -42,9 +42,8 @@ public class FlattenTree : MonoBehaviour
         yield return new WaitForSeconds(flattenTime);
         onFlat.Invoke();
         yield return new WaitForSeconds(stayFlatTime);
-        // Restoring tweens over flattenTime but waits unflattenTime before another flatten can
-        // begin.
-        transform.DOScale(startScale, flattenTime);
+        // Restoring takes unflattenTime, and another flatten can begin once it is done.
+        transform.DOScale(startScale, unflattenTime);
         yield return new WaitForSeconds(unflattenTime);
         flattening = false;
     }

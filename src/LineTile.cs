@@ -50,12 +50,14 @@ public class LineTile : TileType
     public List<GameObject> GetObjects(Vector3Int startPos, Vector3Int endPos)
     {
         List<GameObject> objects = new List<GameObject>();
+        // A run that is not straight is taken as an x run, as GetObject turns it, so its end is
+        // brought onto that line.
+        endPos = endPos.x != startPos.x ? new Vector3Int(endPos.x, startPos.y, startPos.z) : new Vector3Int(startPos.x, startPos.y, endPos.z);
         TileGroupData groupData = GetObject(startPos, startPos, endPos).GetComponent<TileGroupData>();
         objects.Add(groupData.gameObject);
         // spawn middle tiles
         Vector3Int currentPos = startPos;
-        // Each step moves one cell on the chosen axis; a run that is not straight never reaches
-        // endPos, and the loop does not stop.
+        // Each step moves one cell on the chosen axis until it reaches endPos.
         while (currentPos != endPos)
         {
             if (endPos.x > startPos.x)

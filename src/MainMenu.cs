@@ -85,6 +85,10 @@ public class MainMenu : MonoBehaviour
 		{
 			startBtn.gameObject.SetActive(false);
 		}
+		else
+		{
+			startBtn.gameObject.SetActive(true);
+		}
 	}
 	
 	public void ShowSavesList()

@@ -115,7 +115,8 @@ public class OverrideTile : TileType
     /// </summary>
     public OverrideTile()
     {
-        textureSize = new Vector2Int(128, 128);
+        // Four cells of 128 with a pixel of padding before each and after the last.
+        textureSize = new Vector2Int(517, 517);
         tilePixelSize = new Vector2Int(128, 128);
         padding = 1;
         List<OverrideTextureRule> rules = new List<OverrideTextureRule>();

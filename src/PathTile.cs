@@ -232,6 +232,9 @@ public class PathTile : TileType {
         // Keeping submeshes apart here gives one submesh per material for the renderer.
         endMesh.CombineMeshes(combines.ToArray(), false);
         meshFilter.mesh = endMesh;
+        // The per-piece and per-material meshes were only steps toward endMesh.
+        foreach (var list in combineDic.Values) foreach (var c in list) DestroyImmediate(c.mesh);
+        foreach (var c in combines) DestroyImmediate(c.mesh);
 
         MakeColliders(pathObj, bounds);
 

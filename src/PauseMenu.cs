@@ -168,10 +168,9 @@ public class PauseMenu : MonoBehaviour
 
     private IEnumerator DoAttack()
     {
-        // The tween length is a fixed 1 second, not windUpTime, so a windUpTime below 1 starts the
-        // attack before the wind-up finishes.
-        attackTree.DOAnchorPos(windUpPos.anchoredPosition, 1);
-        attackTree.DOScale(windUpPos.localScale, 1);
+        // The wind-up takes windUpTime, and the attack starts waitTime after it ends.
+        attackTree.DOAnchorPos(windUpPos.anchoredPosition, windUpTime);
+        attackTree.DOScale(windUpPos.localScale, windUpTime);
         yield return new WaitForSeconds(windUpTime + waitTime);
         bool hit = false;
         // Aims at a point one unit above the player's feet, turned into this menu's local space.

@@ -200,6 +200,8 @@ public class ProcRoots : MonoBehaviour
         m.RecalculateNormals();
         m.RecalculateBounds();
         m.RecalculateTangents();
+        // The mesh of the previous step is released before the new one takes its place.
+        Destroy(mf.mesh);
         mf.mesh = m;
     }
 }

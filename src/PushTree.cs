@@ -35,7 +35,8 @@ public class PushTree : MonoBehaviour
     private void OnTriggerExit(Collider other)
     {
         PlayerController chara = other.GetComponent<PlayerController>();
-        if (chara != null && !chara.dead)
+        // A dead player leaving also ends the push.
+        if (chara != null)
         {
             inRange = false;
             pushCollider.enabled = false;

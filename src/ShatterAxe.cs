@@ -31,7 +31,7 @@ public class ShatterAxe : HeldAxe
     {
         // Records the break before pieces scatter; unlike the bounce axe it keeps the object and
         // holding state.
-        if (swinging && InLayerMask(other.gameObject.layer, layerMask))
+        if (!broken && swinging && InLayerMask(other.gameObject.layer, layerMask))
         {
             PlayerData.activeFile.RecordAxeBreak(AxeType.Shatter);
             broken = true;

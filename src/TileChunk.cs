@@ -264,7 +264,9 @@ public class TileChunk : ScriptableObject
 	{
 		foreach (GameObject obj in chunkPieces)
 		{
-			// DestroyImmediate is used so this also works in edit mode.
+			// DestroyImmediate is used so this also works in edit mode. The merged mesh was made
+			// for the piece, so it goes with it.
+			if (obj != null) DestroyImmediate(obj.GetComponent<MeshFilter>().sharedMesh);
 			DestroyImmediate(obj);
 		}
 		chunkPieces.Clear();

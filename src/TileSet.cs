@@ -2,9 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// [SerializeReference] keeps each list entry's own subtype when the asset is saved.
+/// Each entry is a reference to a tile type asset, which keeps its own subtype.
 /// </summary>
 public class TileSet : ScriptableObject {
-    [SerializeReference]
     public List<TileType> tileTypes;
 }

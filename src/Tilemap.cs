@@ -436,6 +436,16 @@ public class Tilemap : MonoBehaviour
             return;
         }
 
+        // A group under the cell falls whole, with its other cells, as in ChangeTile.
+        if (data[position.x, level, position.y] < 0)
+        {
+            DestroyTileGroup(data[position.x, level, position.y]);
+        }
+        else if (data[position.x, level, position.y] >= 100 && data[position.x, level, position.y] < 1000)
+        {
+            DestroyTileGroup(new Vector3Int(position.x, level, position.y));
+        }
+
         if (tiles[position.x, level, position.y] != null)
         {
             DestroyImmediate(tiles[position.x, level, position.y]);
@@ -534,7 +544,7 @@ public class Tilemap : MonoBehaviour
                 return (tileCode - 1000) / 1000;
             }
         }
-        else if (!tileOverride && tileCode > 0)
+        else if (!tileOverride && tileCode > 0 && tileCode < 100)
         {
             int tileType = ToTileTypeIndex(tileCode, 0);
             // A bad tile type index is logged and counted as empty instead of stopping the

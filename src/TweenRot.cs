@@ -9,12 +9,11 @@ public class TweenRot : MonoBehaviour
     bool tweened;
 
     /// <summary>
-    /// Takes world euler angles but tweens local rotation, so both agree only when the parent has
-    /// no rotation.
+    /// Takes the local euler angles, as the tweens turn the local rotation.
     /// </summary>
     private void Awake()
     {
-        startRot = transform.rotation.eulerAngles;
+        startRot = transform.localEulerAngles;
     }
 
     public void Tween()

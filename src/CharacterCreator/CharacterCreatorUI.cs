@@ -333,9 +333,9 @@ namespace CharacterCreator {
             {
                 // Set material btn colors
                 var btn = givenList[i];
-                // Matches by list position, so button i must have been created with index i.
-                btn.background.color = i == matIndex ? selectedBtnColor : unselectedBtnColor;
-                if (btn.selectedGlow != null) btn.selectedGlow.SetActive(i == matIndex);
+                // Matches by the button's own index, since hidden skins leave gaps in the list.
+                btn.background.color = btn.matIndex == matIndex ? selectedBtnColor : unselectedBtnColor;
+                if (btn.selectedGlow != null) btn.selectedGlow.SetActive(btn.matIndex == matIndex);
             }
 
             // Handle mouth mat
@@ -363,6 +363,11 @@ namespace CharacterCreator {
 
             // Always starts at the first entry of settings.levels.
             GameManager.instance.JumpToLevel(GameManager.instance.settings.levels[0].loadName);
+        }
+
+        // A menu left without StartGame stops reading input too.
+        void OnDestroy() {
+            playerActions.Player.Disable();
         }
 
         public void UpdateEyeColor() {

@@ -131,9 +131,9 @@ namespace CharacterCreator
 					var type = option.requiredOtherMeshes[i].optionType;
 					int matToCopyIndex = 0;
 					// The required mesh copies the material index of the already chosen option of
-					// its type. The index is checked against this option's material list and falls
-					// back to 0.
-					if (chara.chosenOptions.ContainsKey(type) && option.materialOptions.Length > chara.chosenOptions[type].chosenMat)
+					// its type. The index is checked against the required mesh's own material list
+					// and falls back to 0, as it does when no material is chosen (-1).
+					if (chara.chosenOptions.ContainsKey(type) && chara.chosenOptions[type].chosenMat >= 0 && option.requiredOtherMeshes[i].materialOptions.Length > chara.chosenOptions[type].chosenMat)
 						matToCopyIndex = chara.chosenOptions[type].chosenMat;
 
 					// Required meshes are built recursively. Each one can itself require or cut
@@ -337,7 +337,7 @@ namespace CharacterCreator
 
 					var type = option.optionType;
 					int matToCopyIndex = 0;
-					if (chara.chosenOptions.ContainsKey(type) && option.materialOptions.Length > chara.chosenOptions[type].chosenMat)
+					if (chara.chosenOptions.ContainsKey(type) && chara.chosenOptions[type].chosenMat >= 0 && option.materialOptions.Length > chara.chosenOptions[type].chosenMat)
 						matToCopyIndex = chara.chosenOptions[type].chosenMat;
 
 					dependentObjects.Add(newOption);
@@ -371,9 +371,10 @@ namespace CharacterCreator
 		{
 			if (!generated)
 			{
-				// The default look is written into the active save, so a later GetChosenOptions
-				// starts from it.
-				PlayerData.activeFile.appearance = GameManager.instance.settings.defaultChara;
+				// The default look is written into the active save, if there is one, so a later
+				// GetChosenOptions starts from it.
+				if (PlayerData.activeFile != null)
+					PlayerData.activeFile.appearance = GameManager.instance.settings.defaultChara;
 				Generate(GameManager.instance.settings.defaultChara);
 			}
 		}

@@ -26,6 +26,8 @@ namespace LORMEZA {
         private void OnTriggerExit(Collider other) {
             if (other.transform == target) {
                 target = null;
+                // A return during the idle wait starts a new Move, so the old one ends here.
+                StopAllCoroutines();
             }
         }
 

@@ -83,6 +83,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AHiddenSkinLeavesTheHighlightOnThePickedSkin()
+        {
+            Assets.Options.skinMaterialOptions[0].showInCreator = false;
+            OpenCreator();
+            var skins = In<MaterialOptionButton>(ui.bigMaterialsMenu);
+            Click(skins[1]);
+            Assert.Equal(new[] { ui.unselectedBtnColor, ui.selectedBtnColor }, skins.Select(b => b.background.color));
+        }
+
+        [Fact]
+        public void ARequiredMeshTakesItsFirstMaterialWhenItsTypeHasNoneChosen()
+        {
+            var lashes = Assets.Options.options[Type.Eyes][0].requiredOtherMeshes[0].requiredOtherMeshes[1];
+            lashes.materialOptions = new[] { new MaterialOption { material = Assets.Material("lashes Black") } };
+            OpenCreator();
+            Click(TypeButton(Type.Eyes));
+            Click(Option("Sleepy Eyes"));
+            Click(Option("Round Eyes"));
+            Assert.Equal("lashes Black", Mat(Part("Lashes")));
+        }
+
+        [Fact]
         public void ChoosingAnOptionBuildsItWithItsDependentsAndCarriesTheMaterialOver()
         {
             OpenCreator();
@@ -249,6 +271,12 @@ namespace Game.Tests
             Assert.Equal("hair Brown", Mat(Part(player, "Short Hair")));
             Assert.Equal("shirt Red", Mat(Part(player, "Shirt")));
             Assert.NotNull(Part(player, "Round Eyes"));
+
+            // A character spawned with no file at all still gets the default look.
+            PlayerData.activeFile = null;
+            var chara = CharacterCreatorScene.Character("Chara", null);
+            Host.Frame();
+            Assert.Equal("shirt Red", Mat(Part(chara, "Shirt")));
         }
 
         [Fact]

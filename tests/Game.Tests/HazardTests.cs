@@ -320,6 +320,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TreeMoverMovesOnceAnIdleWaitAfterThePlayerComesBack()
+        {
+            MurderTree tree = null;
+            Scene(() =>
+            {
+                tree = MurderTree(new Vector3(0, 0, 8), 1);
+                var mover = Box<TreeMover>(new Vector3(0, 1, 0), new Vector3(2, 2, 2));
+                Wire.Set(mover, "tree", tree);
+                (mover.idleTime, mover.moveTime, mover.distAway) = (1.2f, 0.1f, 5);
+            });
+            // Out and back in during the idle wait: only the second wait ends in a move.
+            Walk(1, 0, 0.4f);
+            Walk(-1, 0, 0.4f);
+            Host.Run(0.6f);
+            Near(new Vector3(0, 0, 8), tree.transform.position);
+            Host.Run(0.6f);
+            Assert.True(tree.transform.position.z < 6);
+        }
+
+        [Fact]
         public void MurderTreeStartsNoSecondAttackWhileOneRuns()
         {
             MurderTree tree = null;

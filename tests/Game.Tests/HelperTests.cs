@@ -86,7 +86,10 @@ namespace Game.Tests
             var rotator = Wire.Obj<Rotator>("Rotator");
             Wire.Set(rotator, "axis", Vector3.up);
             Wire.Set(rotator, "speed", 90f);
-            var door = Wire.Obj("Door").transform;
+            // The door hangs in a frame turned a quarter, so its start pose faces +x.
+            var frame = Wire.Obj("Frame").transform;
+            frame.eulerAngles = new Vector3(0, 90, 0);
+            var door = Wire.Obj("Door", frame).transform;
             door.position = new Vector3(2, 0, 2);
             var (turn, slide) = (door.gameObject.AddComponent<TweenRot>(), door.gameObject.AddComponent<TweenedPos>());
             (turn.rotChange, turn.time, slide.posChange, slide.time) = (new Vector3(0, 90, 0), 0.3f, Vector3.up * 2, 0.3f);
@@ -95,12 +98,12 @@ namespace Game.Tests
             Host.Run(1);
             Near(Vector3.right, rotator.transform.forward, 0.05f);
             Near(new Vector3(2, 2, 2), door.position);
-            Near(Vector3.right, door.forward);
+            Near(Vector3.back, door.forward);
             turn.UnTween();
             slide.UnTween();
             Host.Run(0.4f);
             Near(new Vector3(2, 0, 2), door.position);
-            Near(Vector3.forward, door.forward);
+            Near(Vector3.right, door.forward);
         }
 
         [Fact]

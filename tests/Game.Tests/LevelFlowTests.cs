@@ -102,6 +102,12 @@ namespace Game.Tests
             Assert.True(Flag(second).activeSelf);
             Assert.False(Flag(Levels.checkpoint).activeSelf);
             Assert.Equal(new[] { 0, 0, 1 }, PlayerData.activeFile.deaths[0].counts);
+
+            // Replaying, an earlier checkpoint neither ends the replay nor overwrites the save.
+            GameManager.instance.replayMode = true;
+            WalkTo(Levels.checkpointPosition + Vector3.back, () => PlayerData.activeFile.checkpoint == 0);
+            Assert.True(GameManager.instance.replayMode);
+            Assert.Equal(1, Saved().checkpoint);
         }
 
         [Fact]

@@ -223,6 +223,14 @@ namespace Game.Tests
 
             Assert.True(lamp == null);
             Assert.Equal(1, map.data[2, 1, 3]);
+
+            // A prop on one cell of a group takes the whole group away.
+            var run = Asset<LineTile>(t => { t.endTile = Prefab("End"); t.middleTile = Prefab("Middle"); }).GetObjects(Cell(0, 0), Cell(2, 0));
+            map.AddTileGroup(run[0], new List<Vector3Int> { Cell(0, 0), Cell(1, 0), Cell(2, 0) });
+            map.SetObject(0, new Vector2Int(1, 0), 0);
+
+            Assert.True(run[0] == null);
+            Assert.Equal(new[] { 200, 1 }, map.data.data.Where(c => c != 0));
         }
 
         [Fact]
@@ -363,6 +371,10 @@ namespace Game.Tests
             run = line.GetObjects(Cell(0, 4), Cell(0, 5));
 
             Assert.Equal(new[] { "Middle 270", "Middle 270" }, run.Select(Turned));
+
+            // A diagonal run is laid as an x run.
+            run = line.GetObjects(Cell(0, 0), Cell(2, 1));
+            Assert.Equal(new[] { Cell(1, 0), Cell(2, 0) }, run[0].GetComponent<TileGroupData>().otherTilePositions);
         }
 
         [Fact]
