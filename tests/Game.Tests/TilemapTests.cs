@@ -74,6 +74,9 @@ namespace Game.Tests
             return go;
         }
 
+        /// <summary>A line tile with an end and a middle piece.</summary>
+        static LineTile Line() => Asset<LineTile>(t => { t.endTile = Prefab("End"); t.middleTile = Prefab("Middle"); });
+
         static TileChunkData Piece(Mesh mesh, Material mat) => Prefab("Piece", mesh, mat).GetComponent<TileChunkData>();
 
         static Mesh Triangle(float height)
@@ -190,7 +193,7 @@ namespace Game.Tests
             var crate = map.tiles[0, 0, 0];
             map.SetObject(1, new Vector2Int(1, 0), 1);
             var lamp = map.tiles[1, 1, 0];
-            var line = Asset<LineTile>(t => { t.endTile = Prefab("End"); t.middleTile = Prefab("Middle"); });
+            var line = Line();
             var run = line.GetObjects(Cell(0, 2), Cell(2, 2));
             map.AddTileGroup(run[0], new List<Vector3Int> { Cell(0, 2), Cell(1, 2), Cell(2, 2) });
 
@@ -225,7 +228,7 @@ namespace Game.Tests
             Assert.Equal(1, map.data[2, 1, 3]);
 
             // A prop on one cell of a group takes the whole group away.
-            var run = Asset<LineTile>(t => { t.endTile = Prefab("End"); t.middleTile = Prefab("Middle"); }).GetObjects(Cell(0, 0), Cell(2, 0));
+            var run = Line().GetObjects(Cell(0, 0), Cell(2, 0));
             map.AddTileGroup(run[0], new List<Vector3Int> { Cell(0, 0), Cell(1, 0), Cell(2, 0) });
             map.SetObject(0, new Vector2Int(1, 0), 0);
 
@@ -278,7 +281,7 @@ namespace Game.Tests
             var crate = map.tiles[5, 0, 5];
             var oldPieces = Pieces.ToArray();
             // A group placed before the resize still falls whole after it.
-            var run = Asset<LineTile>(t => { t.endTile = Prefab("End"); t.middleTile = Prefab("Middle"); }).GetObjects(Cell(2, 4), Cell(4, 4));
+            var run = Line().GetObjects(Cell(2, 4), Cell(4, 4));
             map.AddTileGroup(run[0], new List<Vector3Int> { Cell(2, 4), Cell(3, 4), Cell(4, 4) });
             map.gridSize = new Vector3Int(9, 2, 9);
 
@@ -360,7 +363,7 @@ namespace Game.Tests
         [Fact]
         public void LineTileUsesEndPiecesFacingOutAtBothEnds()
         {
-            var line = Asset<LineTile>(t => { t.endTile = Prefab("End"); t.middleTile = Prefab("Middle"); });
+            var line = Line();
 
             var run = line.GetObjects(Cell(3, 1), Cell(0, 1));
 
