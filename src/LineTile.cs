@@ -10,7 +10,6 @@ public class LineTile : TileType
 
     public GameObject GetObject(Vector3Int pos, Vector3Int startPos, Vector3Int endPos, TileGroupData groupData = null)
     {
-        GameObject prefab = null;
         GameObject newObj = null;
         bool isStart = pos == startPos;
         bool isEnd = pos == endPos;
@@ -33,8 +32,7 @@ public class LineTile : TileType
         if (useEnds && isEnd)
             rotation = (rotation + 2) % 4;
 
-        prefab = tileToSpawn;
-        newObj = Instantiate(prefab);
+        newObj = Instantiate(tileToSpawn);
         newObj.transform.rotation = Quaternion.Euler(Vector3.up * 90 * rotation);
         // The first tile carries the group data; later tiles record their positions in it.
         if (groupData == null)

@@ -52,8 +52,8 @@ public class OverrideTile : TileType
             Vector2Int topRight = new Vector2Int(((pos.x + 1) * tilePixelSize.x) + (pos.x + 1) * padding, ((pos.y + 1) * tilePixelSize.y) + (pos.y + 1) * padding);
 
             // Pixel edges are divided by the texture size to give UVs between 0 and 1.
-            Vector2 bottomLeftUV = new Vector2((float)bottomLeft.x / (float)textureSize.x, (float)bottomLeft.y / (float)textureSize.y);
-            Vector2 topRightUV = new Vector2((float)topRight.x / (float)textureSize.x, (float)topRight.y / (float)textureSize.y);
+            Vector2 bottomLeftUV = new Vector2((float)bottomLeft.x / textureSize.x, (float)bottomLeft.y / textureSize.y);
+            Vector2 topRightUV = new Vector2((float)topRight.x / textureSize.x, (float)topRight.y / textureSize.y);
 
             Vector2[] uvs = new Vector2[4];
             // UV order must follow the vertex order of the quad mesh.

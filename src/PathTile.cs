@@ -77,7 +77,7 @@ public class PathTile : TileType {
         for (int h = 0; h < height; h++) {
             // Layer zero uses this asset. Higher layers use upwardPaths when it is set and fall
             // back to this asset otherwise.
-            PathTile gro = h == 0 ? this : upwardPaths != null ? upwardPaths : this;
+            PathTile layerTile = h == 0 ? this : upwardPaths != null ? upwardPaths : this;
 
             // With fewer than two points no segment runs, and the result is an empty mesh with no
             // colliders.
@@ -85,21 +85,21 @@ public class PathTile : TileType {
                 int curRot = GetRot(pts[i], pts[i + 1]);
 
                 //First half of curve
-                TileChunkData rend;
+                TileChunkData piece;
                 // The first segment of each layer opens with the start piece. Later segments
                 // compare their turn with the previous segment's turn to pick corner, inverted
                 // corner or straight.
                 if (prevRot == -1) {
-                    rend = gro.start;
+                    piece = layerTile.start;
                 }
                 else if (((curRot + 1) % 4) == prevRot) {
-                    rend = gro.corner;
+                    piece = layerTile.corner;
                 }
                 else if (((prevRot + 1) % 4) == curRot) {
-                    rend = gro.invertCorner;
+                    piece = layerTile.invertCorner;
                 }
                 else {
-                    rend = gro.straight;
+                    piece = layerTile.straight;
 
                 }
 
@@ -109,17 +109,17 @@ public class PathTile : TileType {
                 var mtrx = Matrix4x4.Translate(new Vector3(pts[i].x * tilemap.tileWidth + tilemap.tileWidth / 2, (pts[i].y + h) * tilemap.levelHeight + tilemap.levelHeight / 2, pts[i].z * tilemap.tileWidth + tilemap.tileWidth / 2)) * Matrix4x4.Rotate(Quaternion.Euler(Vector3.up * 90 * curRot));
 
                 //Add pic to combine
-                if (rend != null) {
+                if (piece != null) {
                     // Cells whose piece asset is unset get no mesh and are left out of curvePts.
                     curvePts.Add(pts[i]);
 
                     //Distribute mats and prep mesh for combining
-                    for (int j = 0; j < rend.meshFilter.sharedMesh.subMeshCount; j++) {
-                        var mat = rend.rend.sharedMaterials[j];
+                    for (int j = 0; j < piece.meshFilter.sharedMesh.subMeshCount; j++) {
+                        var mat = piece.rend.sharedMaterials[j];
                         var combine = new CombineInstance();
                         // Every submesh is split out on its own so it can join the list for its
                         // own material.
-                        combine.mesh = ExtractSubmesh(rend.meshFilter.sharedMesh, j);
+                        combine.mesh = ExtractSubmesh(piece.meshFilter.sharedMesh, j);
                         combine.transform = mtrx;
 
                         if (!combineDic.ContainsKey(mat)) {
@@ -129,7 +129,7 @@ public class PathTile : TileType {
                         combineDic[mat].Add(combine);
                     }
 
-                    foreach (var col in rend.col) {
+                    foreach (var col in piece.col) {
                         // The collider's two opposite corners are taken to world space by its own
                         // transform and then moved by mtrx into a bounds box aligned to the axes.
                         Bounds bounds1 = GeometryUtility.CalculateBounds(new Vector3[] {
@@ -163,17 +163,17 @@ public class PathTile : TileType {
                     // The final point of the whole path gets the end piece. Any earlier arrival at
                     // a segment's end stops the walk so that cell is not placed twice.
                     if (p1 == pts[pts.Length - 1]) {
-                        rend = gro.end;
+                        piece = layerTile.end;
 
                     }
                     else if (p1 == pts[i + 1]) {
                         break;
                     }
                     else {
-                        rend = gro.straight;
+                        piece = layerTile.straight;
 
                     }
-                    if (rend == null) {
+                    if (piece == null) {
                         // A missing piece skips the cell, but p1 has already moved, so the walk
                         // still goes on.
                         continue;
@@ -183,10 +183,10 @@ public class PathTile : TileType {
                     mtrx = Matrix4x4.Translate(new Vector3(p1.x * tilemap.tileWidth + tilemap.tileWidth / 2, (p1.y + h) * tilemap.levelHeight + tilemap.levelHeight / 2, p1.z * tilemap.tileWidth + tilemap.tileWidth / 2)) * Matrix4x4.Rotate(Quaternion.Euler(Vector3.up * 90 * curRot));
 
                     //Feed through combine pipeline
-                    for (int j = 0; j < rend.meshFilter.sharedMesh.subMeshCount; j++) {
-                        var mat = rend.rend.sharedMaterials[j];
+                    for (int j = 0; j < piece.meshFilter.sharedMesh.subMeshCount; j++) {
+                        var mat = piece.rend.sharedMaterials[j];
                         var combine = new CombineInstance();
-                        combine.mesh = ExtractSubmesh(rend.meshFilter.sharedMesh, j);
+                        combine.mesh = ExtractSubmesh(piece.meshFilter.sharedMesh, j);
                         combine.transform = mtrx;
 
                         if (!combineDic.ContainsKey(mat)) {
@@ -196,7 +196,7 @@ public class PathTile : TileType {
                         combineDic[mat].Add(combine);
                     }
 
-                    foreach (var col in rend.col) {
+                    foreach (var col in piece.col) {
                         Bounds bounds1 = GeometryUtility.CalculateBounds(new Vector3[] {
                             col.transform.TransformPoint(col.center + col.size / 2),
                             col.transform.TransformPoint(col.center - col.size / 2)
@@ -327,15 +327,14 @@ public class PathTile : TileType {
                 var depthMatch = Mathf.Abs(bnds.max.z - ((Bounds)bounds[j]).max.z) < eps;
                 var depthMatchB = Mathf.Abs(bnds.min.z - ((Bounds)bounds[j]).min.z) < eps;
 
-                // These test whether the two boxes touch on the x, y or z axis, whatever their
-                // names say.
-                var vertConnect = (Mathf.Abs(bnds.max.x - ((Bounds)bounds[j]).min.x) < eps) || (Mathf.Abs(bnds.min.x - ((Bounds)bounds[j]).max.x) < eps);
-                var horzConnect = (Mathf.Abs(bnds.max.y - ((Bounds)bounds[j]).min.y) < eps) || (Mathf.Abs(bnds.min.y - ((Bounds)bounds[j]).max.y) < eps);
-                var deepConnect = (Mathf.Abs(bnds.max.z - ((Bounds)bounds[j]).min.z) < eps) || (Mathf.Abs(bnds.min.z - ((Bounds)bounds[j]).max.z) < eps);
+                // These test whether the two boxes touch on the x, y or z axis.
+                var widthConnect = (Mathf.Abs(bnds.max.x - ((Bounds)bounds[j]).min.x) < eps) || (Mathf.Abs(bnds.min.x - ((Bounds)bounds[j]).max.x) < eps);
+                var heightConnect = (Mathf.Abs(bnds.max.y - ((Bounds)bounds[j]).min.y) < eps) || (Mathf.Abs(bnds.min.y - ((Bounds)bounds[j]).max.y) < eps);
+                var depthConnect = (Mathf.Abs(bnds.max.z - ((Bounds)bounds[j]).min.z) < eps) || (Mathf.Abs(bnds.min.z - ((Bounds)bounds[j]).max.z) < eps);
 
-                if ((widthMatch && widthMatchB && heightMatch && heightMatchB && deepConnect) ||
-                    (heightMatch && heightMatchB && depthMatch && depthMatchB && vertConnect) ||
-                    (widthMatch && widthMatchB && depthMatch && depthMatchB && horzConnect)) {
+                if ((widthMatch && widthMatchB && heightMatch && heightMatchB && depthConnect) ||
+                    (heightMatch && heightMatchB && depthMatch && depthMatchB && widthConnect) ||
+                    (widthMatch && widthMatchB && depthMatch && depthMatchB && heightConnect)) {
                     bnds.Encapsulate((Bounds)bounds[j]);
                     bounds[j] = null;
 

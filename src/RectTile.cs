@@ -65,8 +65,7 @@ public class RectTile : TileType {
         }
 
         ob = Instantiate(tile);
-        Vector3 scale = new Vector3(negX ? -1 : 1, 1, negZ ? -1 : 1);
-        ob.transform.localScale = scale;
+        ob.transform.localScale = new Vector3(negX ? -1 : 1, 1, negZ ? -1 : 1);
 
         // The first tile owns the TileGroupData component. Later tiles add their position to that
         // owner's list instead.
@@ -92,11 +91,11 @@ public class RectTile : TileType {
 
         for (int x = 0; x <= wid; x++) {
             for (int z = 0; z <= len; z++) {
-                var ltt = new Vector3Int(minPos.x + x, minPos.y, minPos.z + z);
-                var i = GetObject(ltt, minPos, maxPos, false, mainTileData);
+                var cellPos = new Vector3Int(minPos.x + x, minPos.y, minPos.z + z);
+                var ob = GetObject(cellPos, minPos, maxPos, false, mainTileData);
 
-                obs.Add(i);
-                if (mainTileData == null) mainTileData = i.GetComponent<TileGroupData>();
+                obs.Add(ob);
+                if (mainTileData == null) mainTileData = ob.GetComponent<TileGroupData>();
             }
         }
 

@@ -307,7 +307,7 @@ public class SmartTile : TileType {
             // The rotation check turns adj in place, so later rules see a turned copy. A failed
             // check turns it four times, which brings it back to where it started.
             if (rule.rotate) {
-                match = (CheckAdjacencyWithRotation(adj, rule.adjacencies, out rotation));
+                match = CheckAdjacencyWithRotation(adj, rule.adjacencies, out rotation);
             } else {
                 match = CheckAdjacency(adj, rule.adjacencies);
                 rotation = 0;

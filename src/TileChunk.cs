@@ -88,11 +88,11 @@ public class TileChunk : ScriptableObject
 					{
 						// Override codes are 1000 + 1000*base + overrideIndex; this takes the
 						// override index, so 3005 gives 5.
-						int tileType = (tileCode - 1000) % 1000;
+						int overrideIndex = (tileCode - 1000) % 1000;
 
 						// A direct cast, so the tile set entry at that index must be an
 						// OverrideTile.
-						OverrideTile type = (OverrideTile)tilemap.tileSet.tileTypes[tileType];
+						OverrideTile type = (OverrideTile)tilemap.tileSet.tileTypes[overrideIndex];
 						Adjacencies neighbors = tilemap.GetAdjacencies(new Vector3Int(i, j, k));
 						Vector3 worldPos = new Vector3(i * tilemap.tileWidth + tilemap.tileWidth / 2, j * tilemap.levelHeight + tilemap.levelHeight / 2, k * tilemap.tileWidth + tilemap.tileWidth / 2);
 

@@ -79,7 +79,6 @@ public class Tilemap : MonoBehaviour
             return;
         }
 
-        int newTileCode = data[position.x, position.y, position.z];
         // Clearing any group or prop under the cell first, so no orphaned objects stay behind.
         if (data[position.x, position.y, position.z] < 0)
         {
@@ -382,19 +381,19 @@ public class Tilemap : MonoBehaviour
     /// <summary>
     /// Reverses GroupPointer for a grid xSize by ySize wide; -1 is anchor index 0.
     /// </summary>
-    private static Vector3Int GroupAnchor(int dataPt, int xSize, int ySize)
+    private static Vector3Int GroupAnchor(int pointer, int xSize, int ySize)
     {
-        int index = -(dataPt + 1);
+        int index = -(pointer + 1);
 
         return new Vector3Int(index % xSize,
                               (index / xSize) % ySize,
                               index / (xSize * ySize));
     }
 
-    private void DestroyTileGroup(int dataPt)
+    private void DestroyTileGroup(int pointer)
     {
         // Reverses the encoding in AddTileGroup.
-        DestroyTileGroup(GroupAnchor(dataPt, gridSize.x, gridSize.y));
+        DestroyTileGroup(GroupAnchor(pointer, gridSize.x, gridSize.y));
     }
 
     private void DestroyTileGroup(Vector3Int pos)
