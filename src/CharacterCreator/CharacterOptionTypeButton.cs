@@ -10,16 +10,16 @@ namespace CharacterCreator
         public CustomButton btn;
         public Image image;
         public CharacterMeshOptionType optionType;
-        public void Set(CharacterCreatorUI ui, CharacterMeshOptionType option)
+        public void Set(CharacterCreatorUI ui, CharacterMeshOptionType type)
         {
-            optionType = option;
+            optionType = type;
             // The text is the enum member name, so renaming a member changes what the button
             // shows.
-            label.SetText(option.ToString());
+            label.SetText(type.ToString());
 
             // Each call adds another listener, so repeated Set calls make one press fire
             // ChooseOptionType more than once.
-            btn.onPress.AddListener(() => { ui.ChooseOptionType(option); });
+            btn.onPress.AddListener(() => { ui.ChooseOptionType(type); });
 
         }
     }

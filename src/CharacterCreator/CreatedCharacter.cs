@@ -68,7 +68,7 @@ namespace CharacterCreator
 				if (option.mesh != null)
 				{
 					meshObject = UnityEngine.Object.Instantiate(option.mesh, chara.transform);
-					meshObject.renderingLayerMask = (uint)chara.layerMask;
+					meshObject.renderingLayerMask = chara.layerMask;
 					chara.renderers.Add(meshObject);
 					meshObject.shadowCastingMode = option.castShadows ? UnityEngine.Rendering.ShadowCastingMode.On : UnityEngine.Rendering.ShadowCastingMode.Off;
 					meshObject.updateWhenOffscreen = true;
@@ -104,7 +104,7 @@ namespace CharacterCreator
 					else
 						unskinnedMeshObject = UnityEngine.Object.Instantiate(option.unskinnedMesh, parentBone);
 
-					unskinnedMeshObject.renderingLayerMask = (uint)chara.layerMask;
+					unskinnedMeshObject.renderingLayerMask = chara.layerMask;
 					chara.renderers.Add(unskinnedMeshObject);
 					// The rotation must be set before the position. The mesh is then shifted back
 					// by the avatar's rest-pose offset of the bone, so it lines up with the
@@ -524,9 +524,9 @@ namespace CharacterCreator
 
 		public void ChooseOption(CharacterMeshOptionType optionType, CharacterMeshOption option)
 		{
-			int previousMatNum = -1;
-			int previousMatNum2 = -1;
-			int previousMatNum3 = -1;
+			int previousMatIndex = -1;
+			int previousMatIndex2 = -1;
+			int previousMatIndex3 = -1;
 			// Disallowed options are stripped from every tree first. A tree whose root matched
 			// keeps its key with a null value, so later loops must skip nulls.
 			foreach (CharacterMeshOption disOption in option.disallowedOtherMeshes)
@@ -552,7 +552,7 @@ namespace CharacterCreator
 					{
 						var mats = option.materialOptions.Select((v, i) => (i, v)).Where(x => x.v.material == oldMat);
 						if (mats.Count() > 0)
-							previousMatNum = mats.First().i;
+							previousMatIndex = mats.First().i;
 					}
 				}
 				if (!option.skin && option.materialOptions2 != null && option.materialOptions2.Length > 1)
@@ -562,7 +562,7 @@ namespace CharacterCreator
 					{
 						var mats = option.materialOptions2.Select((v, i) => (i, v)).Where(x => x.v.material == oldMat);
 						if (mats.Count() > 0)
-							previousMatNum2 = mats.First().i;
+							previousMatIndex2 = mats.First().i;
 					}
 				}
 				if (!option.skin && option.materialOptions3 != null && option.materialOptions3.Length > 1)
@@ -572,7 +572,7 @@ namespace CharacterCreator
 					{
 						var mats = option.materialOptions3.Select((v, i) => (i, v)).Where(x => x.v.material == oldMat);
 						if (mats.Count() > 0)
-							previousMatNum3 = mats.First().i;
+							previousMatIndex3 = mats.First().i;
 					}
 				}
 				// The old option is removed only after its materials have been read.
@@ -587,16 +587,16 @@ namespace CharacterCreator
             {
 				bool hatMatted = option.hatDefault != null && (hairCutter != null && hairCutter.unskinnedMeshObject != null);
 
-				if (previousMatNum >= 0)
-					newOption.ChooseMat(0, previousMatNum, hatMatted);
+				if (previousMatIndex >= 0)
+					newOption.ChooseMat(0, previousMatIndex, hatMatted);
 				else
 					newOption.ChooseMat(0, 0, hatMatted);
-				if (previousMatNum2 >= 0)
-					newOption.ChooseMat(1, previousMatNum2, hatMatted);
+				if (previousMatIndex2 >= 0)
+					newOption.ChooseMat(1, previousMatIndex2, hatMatted);
 				else
 					newOption.ChooseMat(1, 0, hatMatted);
-				if (previousMatNum3 >= 0)
-					newOption.ChooseMat(2, previousMatNum3, hatMatted);
+				if (previousMatIndex3 >= 0)
+					newOption.ChooseMat(2, previousMatIndex3, hatMatted);
 				else
 					newOption.ChooseMat(2, 0, hatMatted);
 			}
@@ -718,36 +718,36 @@ namespace CharacterCreator
 			if (!chosenOptions.ContainsKey(CharacterMeshOptionType.Hair))
 				return;
 
-			ChosenOption hat = chosenOptions[CharacterMeshOptionType.Hair];
-			if (hat != null && hat.unskinnedMeshObject != null)
+			ChosenOption hair = chosenOptions[CharacterMeshOptionType.Hair];
+			if (hair != null && hair.unskinnedMeshObject != null)
 			{
-				int prevMatIndex = hat.chosenMat;
-				var newHat = new ChosenOption(this, chosenOptions[CharacterMeshOptionType.Hair].meshOption);
-				bool hatMatted = newHat.meshOption.hatDefault != null && (hairCutter != null && hairCutter.unskinnedMeshObject != null);
-				if (newHat.meshOption.materialOptions.Length > 0)
-					newHat.ChooseMat(0, prevMatIndex, hatMatted);
+				int prevMatIndex = hair.chosenMat;
+				var newHair = new ChosenOption(this, chosenOptions[CharacterMeshOptionType.Hair].meshOption);
+				bool hatMatted = newHair.meshOption.hatDefault != null && (hairCutter != null && hairCutter.unskinnedMeshObject != null);
+				if (newHair.meshOption.materialOptions.Length > 0)
+					newHair.ChooseMat(0, prevMatIndex, hatMatted);
 				if (renderers.Contains(chosenOptions[CharacterMeshOptionType.Hair].unskinnedMeshObject))
 				{
 					renderers.Remove(chosenOptions[CharacterMeshOptionType.Hair].unskinnedMeshObject);
 				}
 				Destroy(chosenOptions[CharacterMeshOptionType.Hair].unskinnedMeshObject.gameObject);
-				chosenOptions[CharacterMeshOptionType.Hair] = newHat;
-				hat = newHat;
+				chosenOptions[CharacterMeshOptionType.Hair] = newHair;
+				hair = newHair;
 				
 				if (hairCutter != null && hairCutter.unskinnedMeshObject != null)
 				{
-					Vector3 hatCutPoint = hat.unskinnedMeshObject.transform.InverseTransformPoint(hairCutter.unskinnedMeshObject.transform.TransformPoint(hairCutter.meshOption.cutoffPoint));
-					Vector3 hatCutWorldNormal = hat.unskinnedMeshObject.transform.InverseTransformDirection(hairCutter.unskinnedMeshObject.transform.TransformDirection(hairCutter.meshOption.cutoffNormal));
+					Vector3 hairCutPoint = hair.unskinnedMeshObject.transform.InverseTransformPoint(hairCutter.unskinnedMeshObject.transform.TransformPoint(hairCutter.meshOption.cutoffPoint));
+					Vector3 hairCutNormal = hair.unskinnedMeshObject.transform.InverseTransformDirection(hairCutter.unskinnedMeshObject.transform.TransformDirection(hairCutter.meshOption.cutoffNormal));
 
-					hat.unskinnedMeshObject.material.SetVector("_PlanePosition", hatCutPoint);
-					hat.unskinnedMeshObject.material.SetVector("_PlaneNormal", hatCutWorldNormal);
+					hair.unskinnedMeshObject.material.SetVector("_PlanePosition", hairCutPoint);
+					hair.unskinnedMeshObject.material.SetVector("_PlaneNormal", hairCutNormal);
 				}
 				else
 				{
 					// With no cutter, the plane sits 100 units up with an upward normal, far above
 					// the hair, so no hair is clipped.
-					hat.unskinnedMeshObject.material.SetVector("_PlanePosition", Vector3.up * 100f);
-					hat.unskinnedMeshObject.material.SetVector("_PlaneNormal", Vector3.up);
+					hair.unskinnedMeshObject.material.SetVector("_PlanePosition", Vector3.up * 100f);
+					hair.unskinnedMeshObject.material.SetVector("_PlaneNormal", Vector3.up);
 				}
 			}
 		}
@@ -761,34 +761,34 @@ namespace CharacterCreator
 			if (!chosenOptions.ContainsKey(CharacterMeshOptionType.Hair))
 				return;
 
-			ChosenOption hatOption = chosenOptions[CharacterMeshOptionType.Hair];
-			if (hatOption != null && hatOption.unskinnedMeshObject != null)
+			ChosenOption hair = chosenOptions[CharacterMeshOptionType.Hair];
+			if (hair != null && hair.unskinnedMeshObject != null)
 			{
-				int prevMatIndex = hatOption.chosenMat;
-				var newHat = new ChosenOption(this, chosenOptions[CharacterMeshOptionType.Hair].meshOption, hat != null);
-				bool hatMatted = newHat.meshOption.hatDefault != null && hat != null;
-				if (newHat.meshOption.materialOptions.Length > 0)
-					newHat.ChooseMat(0, prevMatIndex, hatMatted);
+				int prevMatIndex = hair.chosenMat;
+				var newHair = new ChosenOption(this, chosenOptions[CharacterMeshOptionType.Hair].meshOption, hat != null);
+				bool hatMatted = newHair.meshOption.hatDefault != null && hat != null;
+				if (newHair.meshOption.materialOptions.Length > 0)
+					newHair.ChooseMat(0, prevMatIndex, hatMatted);
 				if (renderers.Contains(chosenOptions[CharacterMeshOptionType.Hair].unskinnedMeshObject))
 				{
 					renderers.Remove(chosenOptions[CharacterMeshOptionType.Hair].unskinnedMeshObject);
 				}
 				Destroy(chosenOptions[CharacterMeshOptionType.Hair].unskinnedMeshObject.gameObject);
-				chosenOptions[CharacterMeshOptionType.Hair] = newHat;
-				hatOption = newHat;
+				chosenOptions[CharacterMeshOptionType.Hair] = newHair;
+				hair = newHair;
 
 				if (hat != null)
 				{
-					Vector3 hatCutPoint = hatOption.unskinnedMeshObject.transform.InverseTransformPoint(hat.transform.TransformPoint(hat.hatSO.hairCutoffPoint));
-					Vector3 hatCutWorldNormal = hatOption.unskinnedMeshObject.transform.InverseTransformDirection(hat.transform.TransformDirection(hat.hatSO.hairCutoffNormal));
+					Vector3 hairCutPoint = hair.unskinnedMeshObject.transform.InverseTransformPoint(hat.transform.TransformPoint(hat.hatSO.hairCutoffPoint));
+					Vector3 hairCutNormal = hair.unskinnedMeshObject.transform.InverseTransformDirection(hat.transform.TransformDirection(hat.hatSO.hairCutoffNormal));
 
-					hatOption.unskinnedMeshObject.material.SetVector("_PlanePosition", hatCutPoint);
-					hatOption.unskinnedMeshObject.material.SetVector("_PlaneNormal", hatCutWorldNormal);
+					hair.unskinnedMeshObject.material.SetVector("_PlanePosition", hairCutPoint);
+					hair.unskinnedMeshObject.material.SetVector("_PlaneNormal", hairCutNormal);
 				}
                 else
                 {
-					hatOption.unskinnedMeshObject.material.SetVector("_PlanePosition", Vector3.up * 100f);
-					hatOption.unskinnedMeshObject.material.SetVector("_PlaneNormal", Vector3.up);
+					hair.unskinnedMeshObject.material.SetVector("_PlanePosition", Vector3.up * 100f);
+					hair.unskinnedMeshObject.material.SetVector("_PlaneNormal", Vector3.up);
 				}
 
 				// This reads the Nose entry directly, so a Nose key is expected in chosenOptions.
