@@ -103,20 +103,20 @@ public class MainMenu : MonoBehaviour
 		}
 
 		// Focuses the first slot created, which follows dictionary order.
-		SaveSelectSlot newest = null;
+		SaveSelectSlot firstSlot = null;
 		foreach (var saveKvp in saves)
 		{
-			var save = Instantiate(saveSelectSlotPrefab, saveList);
-			save.Set(this, saveKvp.Value);
-			if (newest == null)
+			var slot = Instantiate(saveSelectSlotPrefab, saveList);
+			slot.Set(this, saveKvp.Value);
+			if (firstSlot == null)
 			{
-				newest = save;
+				firstSlot = slot;
 			}
 		}
 
-		if (newest != null)
+		if (firstSlot != null)
 		{
-			newest.button.Select();
+			firstSlot.button.Select();
 		}
 	}
 

@@ -168,14 +168,14 @@ public class PlayerController : MonoBehaviour
                     treesInRange.RemoveAt(i);
                     continue;
                 }
-                Transform trigger = treesInRange[i];
-                Vector3 rel = trigger.transform.position - transform.position;
+                Transform tree = treesInRange[i];
+                Vector3 rel = tree.position - transform.position;
                 rel.y = 0f;
                 rel.Normalize();
                 float facing = Vector3.Dot(rel, transform.forward);
                 if (facing > biggestFacing)
                 {
-                    closest = trigger;
+                    closest = tree;
                     biggestFacing = facing;
                 }
             }
@@ -272,8 +272,8 @@ public class PlayerController : MonoBehaviour
         if (!dead)
         {
             GameManager.instance.musicSource.pitch = 0.7f;
-            // 1.4285715 is about 1 / 0.7, the reciprocal of the source pitch set above.
-            GameManager.instance.audioMixer.SetFloat("MusicPitch", 1.4285715f);
+            // The reciprocal of the source pitch set above.
+            GameManager.instance.audioMixer.SetFloat("MusicPitch", 1f / 0.7f);
             dead = true;
             if (mouth != null) mouth.material = deadMouth;
             if (eyes != null) eyes.material = deadEyes;

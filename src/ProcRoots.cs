@@ -62,7 +62,7 @@ public class ProcRoots : MonoBehaviour
             }
             // Height of the root's underside above the ground; float.MaxValue when nothing is hit
             // within 100 units, which makes it bend down.
-            float groundDist = Physics.Raycast(nextNodeW, -Vector3.up, out RaycastHit ray, 100, growthLayerMask, QueryTriggerInteraction.Ignore) ? nextNodeW.y - radius - ray.point.y : float.MaxValue;
+            float groundDist = Physics.Raycast(nextNodeW, -Vector3.up, out RaycastHit hit, 100, growthLayerMask, QueryTriggerInteraction.Ignore) ? nextNodeW.y - radius - hit.point.y : float.MaxValue;
             Vector3 newDir = TurnGrowthVertically(groundDist);
             Vector3 newNode = nodes[nodes.Count - 1] + newDir * nodeDist;
             nodes.Add(newNode);
@@ -138,7 +138,8 @@ public class ProcRoots : MonoBehaviour
     private void RebuildMesh()
     {
         Mesh m = new Mesh();
-        // circleVerts rings, one for each node but the last, plus one tip vertex at the last node.
+        // A ring of circleVerts vertices for each node but the last, plus one tip vertex at the
+        // last node.
         Vector3[] v = new Vector3[circleVerts * (nodes.Count - 1) + 1];
         for (int i = 0; i < nodes.Count - 1; i++)
         {

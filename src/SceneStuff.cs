@@ -17,7 +17,7 @@ public class SceneStuff : MonoBehaviour
 
     private void Awake()
     {
-        // The last SceneStuff to awake becomes the one PlayerData and ProcRoots read.
+        // The last SceneStuff to awake becomes inst, which the other scripts read.
         inst = this;
     }
 

@@ -10,7 +10,7 @@ public class WakeUpSequence : MonoBehaviour
     }
 
     /// <summary>
-    /// Blocks input for 3 + 2 + 0.3 = 5.3 seconds after one frame, while the wake-up poses play.
+    /// Blocks input at once, for one frame plus 3 + 2 + 0.3 = 5.3 seconds, while the wake-up poses play.
     /// </summary>
     IEnumerator DoWakeUp()
     {

@@ -12,7 +12,7 @@ public class WingAxe : HeldAxe
     public override bool Swing()
     {
         StartCoroutine(FlyAway());
-        // Released before the flight coroutine unparents it further.
+        // The coroutine has already unparented it up to its first yield; this only lets go of it.
         PlayerController.instance.StopHoldingAxe(false);
         return false;
     }
