@@ -40,7 +40,7 @@ public class Angel : MonoBehaviour
         anim.SetBool("fly", true);
         // The rise to y = 30 lasts 10 s, but the focus camera is released 3 s in, so the shot cuts
         // away mid-flight.
-        transform.DOMoveY(30, (10));
+        transform.DOMoveY(30, 10);
         yield return new WaitForSeconds(3f);
         focusCam.Priority = -1;
     }
@@ -58,7 +58,7 @@ public class Angel : MonoBehaviour
         // Starts 20 units left of the player, then tweens to world x = -5, not to a point relative
         // to the player.
         transform.position = player.transform.position + Vector3.left * 20f;
-        transform.DOMoveX((-5), 5);
+        transform.DOMoveX(-5, 5);
         float t = 0f;
         while (t < 5f)
         {
@@ -72,7 +72,7 @@ public class Angel : MonoBehaviour
         rightWall.SetActive(false);
         sabotaging = true;
 
-        transform.DOMoveX((2), knockOffTime);
+        transform.DOMoveX(2, knockOffTime);
         t = 0;
         while (t < knockOffTime)
         {

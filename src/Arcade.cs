@@ -75,8 +75,8 @@ public class Arcade : MonoBehaviour
     }
 
     /// <summary>
-    /// Resets score and screens, waits 1 s, slides the title down over 2 s, then after 3 s total
-    /// starts the round.
+    /// Resets score and screens, waits 1 s, slides the title down over 2 s, then 3 s after the
+    /// title appears starts the round.
     /// </summary>
     IEnumerator IntroSequence()
     {

@@ -22,10 +22,10 @@ public class BurnableGrass : MonoBehaviour
         Collider[] colliders = Physics.OverlapSphere(transform.position, spreadDistance);
         foreach (Collider c in colliders)
         {
-            BurnableGrass gb = c.GetComponent<BurnableGrass>();
-            if (gb != null && !gb.burning)
+            BurnableGrass grass = c.GetComponent<BurnableGrass>();
+            if (grass != null && !grass.burning)
             {
-                gb.Burn();
+                grass.Burn();
             }
         }
     }

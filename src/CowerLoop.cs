@@ -42,7 +42,7 @@ public class CowerLoop : MonoBehaviour
 
             playerAnim.SetTrigger("takeHit");
             ps.Play();
-            // Subtracts that lag so punches stay timeSurvived-free at timeBetweenPunches apart;
+            // Subtracts that lag so punches stay timeBetweenPunches apart;
             // keep timeBetweenPunches above 0.08.
             yield return new WaitForSeconds(timeBetweenPunches - 0.08f);
         }

@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Base pickup; by default never owned and granting does nothing, so subclasses supply both.
 /// </summary>
-[CreateAssetMenuAttribute(fileName = "ItemSO", menuName = "Scriptable Objects/ItemSO")]
+[CreateAssetMenu(fileName = "ItemSO", menuName = "Scriptable Objects/ItemSO")]
 public class ItemSO : ScriptableObject
 {
 	public string itemName;

@@ -41,8 +41,7 @@ public class Ladder : MonoBehaviour
 		climbing = false;
 		PlayerController.instance.anim.SetBool("onLadder", false);
 		PlayerController.instance.transform.DOMove(transform.TransformPoint(top.localPosition + topStandOffset), 0.4f);
-		// Input stays blocked during the 0.4s move; the block is lifted at 0.25s, before the move
-		// ends.
+		// Input is blocked as the 0.4s move starts and freed at 0.25s, before the move ends.
 		PlayerController.instance.blockers.Add(this);
 		yield return new WaitForSeconds(0.25f);
 		PlayerController.instance.blockers.Remove(this);

@@ -13,7 +13,7 @@ public class LevelSelect : MonoBehaviour
 	
 	List<GameObject> spawnBtns = new List<GameObject>();
 
-	public void Set(int maxLevel, int saveIndex)
+	public void Set(int maxLevel, int fileId)
 	{
 		foreach (var obj in spawnBtns)
 		{
@@ -28,12 +28,12 @@ public class LevelSelect : MonoBehaviour
 			if (i <= maxLevel)
 			{
 				// Each act needs a row: act N goes into rows[N-1].
-				var printBtn = Instantiate(levelBtn, rows[level.act-1]);
-				printBtn.label.text = level.displayName;
-				spawnBtns.Add(printBtn.gameObject);
-				printBtn.btn.onPress.AddListener(() =>
+				var spawnedBtn = Instantiate(levelBtn, rows[level.act-1]);
+				spawnedBtn.label.text = level.displayName;
+				spawnBtns.Add(spawnedBtn.gameObject);
+				spawnedBtn.btn.onPress.AddListener(() =>
 				{
-					GameManager.instance.Load(saveIndex);
+					GameManager.instance.Load(fileId);
 					// Replays from the start of the level in replay mode, so progress is not saved
 					// until the player passes the real checkpoint.
 					PlayerData.activeFile.checkpoint = -1;
@@ -43,14 +43,14 @@ public class LevelSelect : MonoBehaviour
 				// Focuses the first level for controller navigation.
 				if (i == 0)
 				{
-					printBtn.btn.Select();
+					spawnedBtn.btn.Select();
 				}
 
 			}
 			else
 			{
-				var printLockBtn = Instantiate(lockedBtn, rows[level.act-1]);
-				spawnBtns.Add(printLockBtn);
+				var spawnedLockBtn = Instantiate(lockedBtn, rows[level.act-1]);
+				spawnBtns.Add(spawnedLockBtn);
 			}
 		}
 	}

@@ -21,7 +21,7 @@ public class LinearFlyTree : MonoBehaviour
 	private void OnCollisionEnter(Collision collision)
 	{
 		PlayerController player = collision.collider.GetComponent<PlayerController>();
-		if ((bool)player && !player.dead && moving)
+		if (player != null && !player.dead && moving)
 		{
 			// Unparented so the feedback stays at the hit point as the tree moves on.
 			feedbacks.transform.SetParent(null);
